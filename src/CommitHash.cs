@@ -1,0 +1,9 @@
+using UnityEngine;
+
+/// <summary>
+/// Asset holding one text value.
+/// </summary>
+public class CommitHash : ScriptableObject
+{
+    public string Text;
+}

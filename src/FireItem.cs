@@ -1,0 +1,7 @@
+/// <summary>
+/// A Fire Item ;-).
+/// </summary>
+public class FireItem : WeaponItem
+{
+
+}

@@ -1,0 +1,26 @@
+using UnityEngine;
+
+/// <summary>
+/// Keeps the IsIdle flag true while the idle state is active and raises the base events.
+/// </summary>
+public class IdleStateBehaviour : EventedStateBehaviour
+{
+	public IdleStateBehaviour()
+	{
+
+	}
+
+	public override void OnStateEnter(Animator animator, AnimatorStateInfo stateInfo, int layerIndex)
+	{
+		base.OnStateEnter(animator, stateInfo, layerIndex);
+		animator.SetBool(AnimatorParameterNames.IsIdle, true);
+	}
+
+	public override void OnStateExit(Animator animator, AnimatorStateInfo stateInfo, int layerIndex)
+	{
+		// Calls the base OnStateEnter, so StateEnter also fires on exit and StateExit never fires
+		// from this state.
+		base.OnStateEnter(animator, stateInfo, layerIndex);
+		animator.SetBool(AnimatorParameterNames.IsIdle, false);
+	}
+}

@@ -1,0 +1,7 @@
+/// <summary>
+/// A Laser Item.
+/// </summary>
+public class LaserItem : WeaponItem
+{
+
+}

@@ -1,0 +1,36 @@
+using UnityEngine;
+using UnityEngine.SceneManagement;
+
+/// <summary>
+/// Control the state of progress in the games.
+/// 
+/// At this point, it does nothing.
+/// </summary>
+public class ProgressManager : Manager<ProgressManager>
+{
+    /// <summary>
+    /// Called when created.
+    /// </summary>
+    void Awake()
+    {
+        // If the instance already exists, stop right there.
+        if (InstanceAlreadyExists())
+            return;
+    }
+
+    /// <summary>
+    /// Save the game state to a file.
+    /// </summary>
+    public void Save()
+    {
+
+    }
+
+    /// <summary>
+    /// Load the game state from a file.
+    /// </summary>
+    public void Load()
+    {
+
+    }
+}
