@@ -7,9 +7,9 @@ public static class GameObjectExtensionMethods
         this GameObject gameObject,
         AudioMixerGroup mixerGroup,
         AudioClip clip,
-        bool enabled,
-        bool looping,
-        bool playOnAwake,
+        bool enabled = true,
+        bool looping = false,
+        bool playOnAwake = false,
         float dopplerLevel = 1f,
         float spatialBlend = 1f
     )
@@ -30,6 +30,14 @@ public static class GameObjectExtensionMethods
         // Defaults of 1 give full 3D positional sound with normal doppler.
         source.spatialBlend = spatialBlend;
         return source;
+    }
+
+    /// <summary>
+    /// With recommended true: the recommended settings, an enabled source that is played on demand.
+    /// </summary>
+    public static AudioSource WireUpAudio(this GameObject gameObject, AudioMixerGroup mixerGroup, AudioClip clip, bool recommended)
+    {
+        return gameObject.WireUpAudio(mixerGroup, clip, recommended, false, false);
     }
 
     /// <summary>

@@ -1,5 +1,4 @@
 using System.Collections.Generic;
-using AlraVan;
 using UnityEngine;
 
 public class GroundCheckFixer : MonoBehaviour

@@ -1,7 +1,6 @@
 using System;
 using System.Collections;
 using System.Collections.Generic;
-using AlraVan;
 using UnityEngine;
 
 [RequireComponent(typeof(Collider2D))]

@@ -12,7 +12,11 @@ public enum ShootingDirection
     /// Count is not a direction. It equals the number of real directions, 5, and can bound loops or
     /// size arrays.
     /// </summary>
-    Count
+    Count,
+
+    // Directions that do not turn with the owner, for owners with gun tips at these indices.
+    Left,
+    Right
 }
 
 public interface IWeapon : IHasOwner<WeaponOwner>

@@ -37,7 +37,7 @@ public static class MathUtils
         return new Vector3(xy.x, xy.y, z);
     }
 
-    public static Vector3 MakeVector3(Vector2 xy)
+    public static Vector3 MakeVector3(this Vector2 xy)
     {
         return new Vector3(xy.x, xy.y, WorldUtilities.DefaultZValue);
     }

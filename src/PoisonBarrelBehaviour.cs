@@ -1,6 +1,6 @@
 using UnityEngine;
 using System;
-using DamageRoutines;
+using static DamageRoutines;
 
 /// <summary>
 /// A poisonous barrel's response to damage.

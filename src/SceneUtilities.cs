@@ -90,7 +90,7 @@ public static class SceneUtilities
     /// <summary>
     /// Creates an instantiation of an explosion.
     /// </summary>
-    public static void Explode(GameObject explosionPrefab, GameObject owner, Vector3 localPosition, Quaternion localRotation, Transform parent)
+    public static void Explode(GameObject explosionPrefab, GameObject owner, Vector3 localPosition, Quaternion localRotation, Transform parent = null)
     {
         GameObject instance = Manager<PoolsManager>.Instance.Instantiate(explosionPrefab, localPosition, localRotation);
         // Passing false keeps the pooled position and rotation as local values relative to the
