@@ -78,7 +78,6 @@ namespace UnityEngine
         internal readonly List<Component> Components = new List<Component>();
         internal bool IsPrefab;
         internal bool KeepOnLoad;
-        internal bool Awoken;
         bool mActiveSelf = true;
         Transform mTransform;
 

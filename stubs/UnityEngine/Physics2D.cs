@@ -96,7 +96,7 @@ namespace UnityEngine
 
         // Counts each time the collider stops taking part (disabled, deactivated, destroyed), so that
         // a pair from before is forgotten rather than continued.
-        void OnDisable() { mGeneration++; }
+        void OnDisable() { mGeneration++; mHasLast = false; }
         internal int Generation { get { return mGeneration; } }
 
         internal bool TryLastCenter(out Vector2 center) { center = mLastCenter; return mHasLast; }
