@@ -57,7 +57,7 @@ public class DamageOnCollide : MonoBehaviour, IDamageGiver, IHasOwner<GameObject
 		{
 			// Pushes away from this object on x, plus up; normalized (1,1) is about (0.71,0.71),
 			// so 500 force gives about 354 per axis.
-			Vector2 knockbackDirection = new Vector2((go.transform.position.x < transform.position.x ? 1f : -1f), 1f).normalized;
+			Vector2 knockbackDirection = new Vector2((go.transform.position.x < transform.position.x ? -1f : 1f), 1f).normalized;
 			Vector2 knockbackForce = KnockBackForce * knockbackDirection;
 			otherBody.AddForce(knockbackForce, ForceMode2D.Impulse);
 		}
