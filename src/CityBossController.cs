@@ -52,7 +52,6 @@ public class CityBossController : AIController {
     }
 
   public void FollowingEnter() {
-	// mLength doubles as the follow start time here; DeadUpdate measures DeathTime from it.
 	mTime = mLength = Time.time;
 	mHeadWeapon.EnterAttackState(mTargetTransform.position.x < transform.position.x ? ShootingDirection.Left : ShootingDirection.Right);
 	if (LeftArm.activeInHierarchy) mLeftWeapon.EnterAttackState(ShootingDirection.Forward);
@@ -82,7 +81,8 @@ public class CityBossController : AIController {
   }
 
   public void DeadEnter() {
-	mTime = Time.time;
+	// mLength holds the time of dying; DeadUpdate measures DeathTime from it.
+	mTime = mLength = Time.time;
 
 	// Own and child colliders are both turned off so the dying boss can't be hit.
 	var colliders = GetComponents<Collider2D>();
@@ -110,7 +110,6 @@ public class CityBossController : AIController {
       Manager<PoolsManager>.Instance.InstantiateAndForget(ScenicDeadExplosion, transform);
     }
 
-    // mLength is only set in FollowingEnter and CommitDownMoveEnter, not on entering death.
     if (Time.time - mLength >= DeathTime) {
       mAnimator.SetTrigger(AnimatorParameterNames.PleaseDie);
     }

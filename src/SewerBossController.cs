@@ -64,6 +64,7 @@ public class SewerBossController : AIController
 			r.TakeDamageFrom(damageGiver);
 		}
 
+		StopAllCoroutines();
 		mWeapon.ExitAttackState();
 	}
 
@@ -120,7 +121,7 @@ public class SewerBossController : AIController
 
 	private IEnumerator AttackRoutine()
 	{
-		// Fires for one second, then pauses for one, with no end.
+		// Fires for one second, then pauses for one, until the boss dies.
 		while (true)
 		{
 			mWeapon.EnterAttackState(ShootingDirection.Forward);
