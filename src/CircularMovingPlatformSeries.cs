@@ -89,8 +89,8 @@ public class CircularMovingPlatformSeries : MonoBehaviour
 
         // Allocate arrays
         mChildren = new GameObject[Count];
-        // Count sets the size of the arrays. Periods, Radii, TimeOffsets and ChildPrefabs each
-        // need at least Count entries, or spawning or moving throws.
+        // Count sets the size of the arrays. Periods, Radii, TimeOffsets, Reverses and ChildPrefabs
+        // each need at least Count entries, or spawning or moving throws.
         mRigidbodies = new Rigidbody2D[Count];
 
         // Spawn the prefab.
@@ -132,12 +132,12 @@ public class CircularMovingPlatformSeries : MonoBehaviour
     {
         // Calculate what angle each component should have.
         float masterTheta = Time.time * 2 * Mathf.PI / MasterPeriod + MasterOffset + i * 2f * Mathf.PI / Count;
-        // Each child also circles its own point on the main circle. The Reverses values and
-        // MasterReverse are not read, so neither direction flag has any effect.
+        // Each child also circles its own point on the main circle. MasterReverse and Reverses[i]
+        // negate y, which turns the main circle and the child's circle the other way round.
         float childTheta = Time.time * 2 * Mathf.PI / Periods[i];
 
-        Vector2 on1 = new Vector2(MasterRadius * Mathf.Cos(masterTheta), MasterRadius * Mathf.Sin(masterTheta));
-        Vector2 on2 = new Vector2(Radii[i] * Mathf.Cos(TimeOffsets[i] + childTheta), Radii[i] * Mathf.Sin(TimeOffsets[i] + childTheta));
+        Vector2 on1 = new Vector2(MasterRadius * Mathf.Cos(masterTheta), (MasterReverse ? -1.0f : 1.0f) * MasterRadius * Mathf.Sin(masterTheta));
+        Vector2 on2 = new Vector2(Radii[i] * Mathf.Cos(TimeOffsets[i] + childTheta), (Reverses[i] ? -1.0f : 1.0f) * Radii[i] * Mathf.Sin(TimeOffsets[i] + childTheta));
 
         mRigidbodies[i].MovePosition(Center + on1 + on2);
     }
