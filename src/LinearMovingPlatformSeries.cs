@@ -30,12 +30,11 @@ public class LinearMovingPlatformSeries : MonoBehaviour
             var behaviour = go.GetComponent<LinearMovingPlatformBehaviour>();
             if(i % 2 == 1)
             {
-                behaviour.TimeOffset = 0.5f * behaviour.Period;
+                behaviour.TimeOffset = 0.5f;
             }
-            // All children share the same endpoints, plus and minus MovingVector around the
-            // parent's world position.
-            behaviour.StartPosition = (Vector2)transform.position - MovingVector;
-            behaviour.EndPosition = (Vector2)transform.position + MovingVector;
+            // Each child swings plus and minus MovingVector around its own placed world position.
+            behaviour.StartPosition = (Vector2)go.transform.position - MovingVector;
+            behaviour.EndPosition = (Vector2)go.transform.position + MovingVector;
         }
     }
 
