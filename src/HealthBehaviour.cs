@@ -63,11 +63,6 @@ public class HealthBehaviour : HealthWithGibs
   protected override void Update()
   {
     base.Update();
-    if (mInvincible)
-    {
-      // The renderer is toggled every frame while invincible, which gives a flicker.
-      GetComponent<Renderer>().enabled = !GetComponent<Renderer>().enabled;
-    }
   }
 
   public override void Die()
