@@ -76,7 +76,7 @@ public class HealthWithGibs : SimpleHealthBehaviour {
 
     private void RegularDie() {
         // Check for any items inside the players gibs hitbox.
-        var mask = LayerMask.NameToLayer("Default");
+        var mask = 1 << LayerMask.NameToLayer("Default");
         // The radius is twice the sprite height, so a taller sprite clears a wider circle.
         var colliders = Physics2D.OverlapCircleAll(mTransform.position, 2.0f * mSpriteRenderer.bounds.size.y, mask);
         foreach (var collider in colliders) {
@@ -117,7 +117,7 @@ public class HealthWithGibs : SimpleHealthBehaviour {
         }
         mCollider.enabled = false;
 
-        var mask = LayerMask.NameToLayer("Default");
+        var mask = 1 << LayerMask.NameToLayer("Default");
         // Nearby objects are told explicitly that this collider left, since disabling it may not
         // raise a normal exit event for them.
         var colliders = Physics2D.OverlapCircleAll(mTransform.position, 2.0f * mSpriteRenderer.bounds.size.y, mask);

@@ -170,4 +170,24 @@ public class AnimatorJobsTests : EngineTest
         Visit(crate, 0);
         Assert.Equal(new[] { "down", "up" }, log);
     }
+
+    [Fact]
+    public void ABodyDyingOnAPushButtonReleasesIt()
+    {
+        var log = new List<string>();
+        HealthWithGibs body = null;
+        Scene(() =>
+        {
+            World();
+            Button<PushButton>(log);
+            body = Body<HealthWithGibs>("Body", Vector3.zero, 10);
+            body.gameObject.AddComponent<Rigidbody2D>().gravityScale = 0f;
+        });
+        EngineHost.Step(2);
+        Assert.Equal(new[] { "down" }, log);
+
+        Hit(body, 10);
+        EngineHost.Step(3);
+        Assert.Equal(new[] { "down", "up" }, log);
+    }
 }
