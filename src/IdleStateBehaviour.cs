@@ -18,9 +18,7 @@ public class IdleStateBehaviour : EventedStateBehaviour
 
 	public override void OnStateExit(Animator animator, AnimatorStateInfo stateInfo, int layerIndex)
 	{
-		// Calls the base OnStateEnter, so StateEnter also fires on exit and StateExit never fires
-		// from this state.
-		base.OnStateEnter(animator, stateInfo, layerIndex);
+		base.OnStateExit(animator, stateInfo, layerIndex);
 		animator.SetBool(AnimatorParameterNames.IsIdle, false);
 	}
 }

@@ -18,9 +18,7 @@ public class IsAttackingStateBehaviour : EventedStateBehaviour
 	
 	public override void OnStateExit(Animator animator, AnimatorStateInfo stateInfo, int layerIndex)
 	{
-		// Calls the base OnStateEnter, so subscribers get StateEnter on exit and StateExit never
-		// fires.
-		base.OnStateEnter(animator, stateInfo, layerIndex);
+		base.OnStateExit(animator, stateInfo, layerIndex);
 		animator.SetBool(AnimatorParameterNames.IsAttacking, false);
 	}
 }

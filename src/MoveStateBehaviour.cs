@@ -9,6 +9,7 @@ public class MoveStateBehaviour : EventedStateBehaviour
 	
 	public override void OnStateUpdate(Animator animator, AnimatorStateInfo stateInfo, int layerIndex)
 	{
+		base.OnStateUpdate(animator, stateInfo, layerIndex);
 		MovementInterface.Move();
 	}
 }
