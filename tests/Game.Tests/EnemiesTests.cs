@@ -152,6 +152,9 @@ public class EnemiesTests : EngineTest
     static float Angle(Component c) { return Mathf.Atan2(c.transform.right.y, c.transform.right.x) * Mathf.Rad2Deg; }
 
     static void Move(Component c, float x, float y) { c.transform.position = new Vector3(x, y, 1f); }
+    static void Step(int frames = 1) { EngineHost.Step(frames); }
+    static void Floor(float width) { World(); Block(0, -0.5f, width, 1); }
+    static bool Hurt(SimpleHealthBehaviour player) { return player.GetCurrentHealth() < 1000; }
 
     // ---- 33 Gunner ----
 
@@ -161,11 +164,11 @@ public class EnemiesTests : EngineTest
         AlienGunnerAI gunner = null;
         SimpleHealthBehaviour player = null;
         var bullet = BulletPrefab();
-        Scene(() => { World(); Block(0, -0.5f, 40, 1); player = Player(-4, 1); gunner = Enemy<AlienGunnerAI>(0, bullet); gunner.DistanceThreshold = 6; gunner.IdleThreshold = 3; });
+        Scene(() => { Floor(40); player = Player(-4, 1); gunner = Enemy<AlienGunnerAI>(0, bullet); gunner.DistanceThreshold = 6; gunner.IdleThreshold = 3; });
 
-        EngineHost.Step(60);
+        Step(60);
         Assert.True(gunner.transform.right.x < 0);
-        Assert.True(player.GetCurrentHealth() < 1000);
+        Assert.True(Hurt(player));
     }
 
     [Fact]
@@ -173,15 +176,15 @@ public class EnemiesTests : EngineTest
     {
         AlienGunnerAI gunner = null;
         SimpleHealthBehaviour player = null;
-        Scene(() => { World(); Block(0, -0.5f, 40, 1); player = Player(10, 1); gunner = Enemy<AlienGunnerAI>(0); gunner.DistanceThreshold = 3; gunner.IdleThreshold = 6; });
+        Scene(() => { Floor(40); player = Player(10, 1); gunner = Enemy<AlienGunnerAI>(0); gunner.DistanceThreshold = 3; gunner.IdleThreshold = 6; });
 
-        EngineHost.Step(30);
+        Step(30);
         Assert.Equal(0f, gunner.transform.position.x, 2);
         Move(player, 5, 1);
-        EngineHost.Step(30);
+        Step(30);
         Assert.True(gunner.transform.position.x > 0.3f);
         Assert.False(Attacking(gunner));
-        EngineHost.Step(90);
+        Step(90);
         Assert.True(Attacking(gunner) && Get(gunner, P.PleaseAttack));
     }
 
@@ -199,7 +202,7 @@ public class EnemiesTests : EngineTest
             Move(falling, 50, 30);
         });
 
-        for (int i = 0; i < 10; i++, EngineHost.Step()) Assert.True(falling.transform.right.x > 0);
+        for (int i = 0; i < 10; i++, Step()) Assert.True(falling.transform.right.x > 0);
         Assert.True(atWall.transform.right.x < 0 && atLedge.transform.right.x < 0);
     }
 
@@ -211,7 +214,7 @@ public class EnemiesTests : EngineTest
         PhysicalProjectileBehaviour shot = null;
         Scene(() =>
         {
-            World(); Block(0, -0.5f, 40, 1); player = Player(15, 1);
+            Floor(40); player = Player(15, 1);
             gunner = Enemy<AlienGunnerAI>(0);
             shot = Shot(Obj("Shot", 2, 1, ProjectileLayer, typeof(SpriteRenderer), typeof(BoxCollider2D), typeof(Rigidbody2D)), 0);
         });
@@ -220,7 +223,7 @@ public class EnemiesTests : EngineTest
             int count = 0;
             for (bool was = Get(gunner, P.IsJumping); frames-- > 0; was = Get(gunner, P.IsJumping))
             {
-                EngineHost.Step();
+                Step();
                 if (!was && Get(gunner, P.IsJumping)) count++;
             }
             return count;
@@ -241,16 +244,16 @@ public class EnemiesTests : EngineTest
         AlienHeavyAI heavy = null;
         SimpleHealthBehaviour player = null;
         var bullet = BulletPrefab();
-        Scene(() => { World(); Block(0, -0.5f, 40, 1); player = Player(-3, 1); heavy = Enemy<AlienHeavyAI>(0, bullet); heavy.DistanceThreshold = 5; heavy.ShootInterval = 0.5f; });
+        Scene(() => { Floor(40); player = Player(-3, 1); heavy = Enemy<AlienHeavyAI>(0, bullet); heavy.DistanceThreshold = 5; heavy.ShootInterval = 0.5f; });
 
-        EngineHost.Step(15);
+        Step(15);
         Assert.True(Attacking(heavy));
-        EngineHost.Step(30);
+        Step(30);
         Assert.False(Attacking(heavy));
-        EngineHost.Step(30);
+        Step(30);
         Assert.True(Attacking(heavy));
         Assert.True(heavy.transform.right.x < 0);
-        Assert.True(player.GetCurrentHealth() < 1000);
+        Assert.True(Hurt(player));
     }
 
     [Fact]
@@ -258,25 +261,25 @@ public class EnemiesTests : EngineTest
     {
         AlienHeavyAI heavy = null;
         SimpleHealthBehaviour player = null;
-        Scene(() => { World(); Block(0, -0.5f, 60, 1); player = Player(20, 1); heavy = Enemy<AlienHeavyAI>(0); heavy.DistanceThreshold = 5; heavy.IdleThreshold = 10; heavy.ShootInterval = 0.5f; });
+        Scene(() => { Floor(60); player = Player(20, 1); heavy = Enemy<AlienHeavyAI>(0); heavy.DistanceThreshold = 5; heavy.IdleThreshold = 10; heavy.ShootInterval = 0.5f; });
 
-        EngineHost.Step(30);
+        Step(30);
         Assert.Equal(0f, heavy.transform.position.x, 2);
         Move(player, 3, 1);
-        EngineHost.Step(10);
+        Step(10);
         Assert.True(Attacking(heavy));
         Move(player, 8, 1);
-        EngineHost.Step();
+        Step();
         Assert.False(Attacking(heavy));
-        EngineHost.Step(30);
+        Step(30);
         Assert.True(heavy.transform.position.x > 0.1f);
         Assert.False(Attacking(heavy));
 
         Move(player, heavy.transform.position.x + 3, 1);
-        EngineHost.Step(10);
+        Step(10);
         heavy.GetComponent<IDamageResolver>().TakeDamageFrom(Blow(heavy, 100));
-        EngineHost.Step(2);
-        for (int i = 0; i < 80; i++, EngineHost.Step()) Assert.False(Attacking(heavy));
+        Step(2);
+        for (int i = 0; i < 80; i++, Step()) Assert.False(Attacking(heavy));
     }
 
     // ---- 35 Melee ----
@@ -302,15 +305,15 @@ public class EnemiesTests : EngineTest
     {
         AlienMeleeAI melee = null;
         SimpleHealthBehaviour player = null;
-        Scene(() => { World(); Block(0, -0.5f, 40, 1); player = Player(1.3f, 1); melee = Melee(0); });
+        Scene(() => { Floor(40); player = Player(1.3f, 1); melee = Melee(0); });
 
-        EngineHost.Step(6);
+        Step(6);
         Assert.True(melee.Sword.activeSelf);
         Assert.Equal(1000, player.GetCurrentHealth());
-        EngineHost.Step(24);
+        Step(24);
         Assert.Equal(995, player.GetCurrentHealth());
         Move(player, 6, 1);
-        EngineHost.Step(12);
+        Step(12);
         Assert.False(melee.Sword.activeSelf);
         Assert.Equal(995, player.GetCurrentHealth());
     }
@@ -320,8 +323,8 @@ public class EnemiesTests : EngineTest
     {
         AlienMeleeAI melee = null;
         SimpleHealthBehaviour player = null;
-        Scene(() => { World(); Block(0, -0.5f, 60, 1); player = Player(10, 1); melee = Melee(0); });
-        EngineHost.Step(5);
+        Scene(() => { Floor(60); player = Player(10, 1); melee = Melee(0); });
+        Step(5);
         Func<float, float, float, bool> jumpsFor = (dx, y, vx) =>
         {
             var go = Obj("Shot", melee.transform.position.x + dx, y, ProjectileLayer, typeof(SpriteRenderer), typeof(BoxCollider2D), typeof(Rigidbody2D));
@@ -329,9 +332,9 @@ public class EnemiesTests : EngineTest
             shot.SetOwner(player.gameObject);
             go.GetComponent<Rigidbody2D>().velocity = new Vector2(vx, 0);
             bool jumped = false;
-            for (int i = 0; i < 8; i++, EngineHost.Step()) jumped |= Get(melee, P.PleaseJump);
+            for (int i = 0; i < 8; i++, Step()) jumped |= Get(melee, P.PleaseJump);
             UnityEngine.Object.Destroy(go);
-            EngineHost.Step();
+            Step();
             return jumped;
         };
 
@@ -348,13 +351,13 @@ public class EnemiesTests : EngineTest
         AlienMeleeAI melee = null;
         Scene(() =>
         {
-            World(); Block(0, -0.5f, 40, 1); Player(20, 1); melee = Melee(0);
+            Floor(40); Player(20, 1); melee = Melee(0);
             melee.GetComponent<HealthBehaviour>().RespawnPoint = Obj("Checkpoint", -10, 1, 0, typeof(BoxCollider2D)).AddComponent<RespawnBehaviour>();
         });
         var health = melee.GetComponent<HealthBehaviour>();
 
         health.TakeDamageFrom(Blow(melee, 30));
-        EngineHost.Step(2);
+        Step(2);
         Assert.Equal(DeadLayer, melee.Sword.layer);
         health.Respawn();
         Assert.Equal(EnemyLayer, melee.Sword.layer);
@@ -381,11 +384,11 @@ public class EnemiesTests : EngineTest
         var bullet = BulletPrefab();
         Scene(() => { World(); player = Player(0.3f, 0); drone = Drone(bullet); });
 
-        EngineHost.Step(20);
+        Step(20);
         Assert.True(drone.transform.position.x > 0);
         Assert.Equal(ShootingDirection.Down, drone.GetComponent<IWeapon>().GetCurrentAttackDirection());
-        EngineHost.Step(40);
-        Assert.True(player.GetCurrentHealth() < 1000);
+        Step(40);
+        Assert.True(Hurt(player));
     }
 
     [Fact]
@@ -395,11 +398,11 @@ public class EnemiesTests : EngineTest
         SimpleHealthBehaviour player = null;
         Scene(() => { World(); player = Player(-30, 0); drone = Drone(BulletPrefab()); });
 
-        EngineHost.Step(10);
+        Step(10);
         Assert.True(drone.transform.right.x > 0);
         Assert.Equal(Vector2.zero, drone.GetComponent<Rigidbody2D>().velocity);
         Move(player, -6, 0);
-        EngineHost.Step(30);
+        Step(30);
         Assert.True(drone.transform.right.x < 0);
         Assert.True(drone.GetComponent<Rigidbody2D>().velocity.x < 0);
         Assert.False(Attacking(drone));
@@ -423,12 +426,12 @@ public class EnemiesTests : EngineTest
             brain.RotationSpeed = 30;
         });
 
-        EngineHost.Step(30);
+        Step(30);
         Assert.Equal(15f, Angle(brain), 0);
         Assert.True(Attacking(brain));
-        EngineHost.Step(150);
+        Step(150);
         Assert.Equal(45f, Angle(brain), 0);
-        Assert.True(player.GetCurrentHealth() < 1000);
+        Assert.True(Hurt(player));
     }
 
     [Fact]
@@ -440,7 +443,7 @@ public class EnemiesTests : EngineTest
         var destroyed = Sprite.Create(new Texture2D(4, 4), new Rect(0, 0, 4, 4), Vector2.zero);
         Scene(() =>
         {
-            World(); player = Player(3, 20);
+            World(); player = Player(3, 5);
             tank = Health(Obj("Tank", 0, 0, EnemyLayer, typeof(SpriteRenderer), typeof(Animator), typeof(BoxCollider2D), typeof(BlinkBehaviour)), 10);
             var go = Obj("Turret", 3, 0, EnemyLayer, typeof(SpriteRenderer), typeof(BoxCollider2D));
             go.transform.SetParent(tank.transform, true);
@@ -451,22 +454,23 @@ public class EnemiesTests : EngineTest
             turret.DestroyedState = destroyed;
         });
 
-        EngineHost.Step(30);
-        Assert.Equal(0f, Angle(turret), 0);
+        Step(30);
+        Assert.Equal(45f, Angle(turret), 0);
+        Step(60);
+        Assert.True(Attacking(turret) && Hurt(player));
+        Move(player, 3, 20);
+        Step();
         Assert.False(Attacking(turret));
         Move(player, 3, 5);
-        EngineHost.Step(30);
-        Assert.Equal(45f, Angle(turret), 0);
-        EngineHost.Step(60);
+        Step();
         Assert.True(Attacking(turret));
-        Assert.True(player.GetCurrentHealth() < 1000);
 
         tank.TakeDamageFrom(Blow(tank, 100));
-        EngineHost.Step(2);
+        Step(2);
         Assert.Null(turret.transform.parent);
         Assert.Same(destroyed, turret.GetComponent<SpriteRenderer>().sprite);
         Assert.False(turret.enabled || Attacking(turret));
-        EngineHost.Step(30);
+        Step(30);
         Assert.True(turret.transform.position.y < -0.5f);
     }
 
@@ -477,15 +481,15 @@ public class EnemiesTests : EngineTest
     {
         WalkerLauncherAI walker = null;
         SimpleHealthBehaviour player = null;
-        Scene(() => { World(); Block(0, -0.5f, 40, 1); player = Player(2.5f, 1); walker = Robot<WalkerLauncherAI>(0, 3); });
+        Scene(() => { Floor(40); player = Player(2.5f, 1); walker = Robot<WalkerLauncherAI>(0, 3); });
 
-        EngineHost.Step(20);
+        Step(20);
         Assert.True(Get(walker, P.IsAttacking));
         Assert.Equal(0, walker.GetComponent<Animator>().GetInteger(P.Horizontal));
         Move(player, -2.5f, 1);
-        EngineHost.Step(2);
+        Step(2);
         Assert.False(Get(walker, P.IsAttacking));
-        EngineHost.Step(10);
+        Step(10);
         Assert.True(walker.transform.right.x < 0 && Get(walker, P.IsAttacking));
     }
 
@@ -504,7 +508,7 @@ public class EnemiesTests : EngineTest
         int moves = 0;
         nearLedge.GetComponent<RoboticAnimatorController>().AddHandlerUpdate<MoveStateBehaviour>((s, e) => moves++);
         bool ledgeTurn = false, wallTurn = false;
-        for (int i = 0; i < 240; i++, EngineHost.Step())
+        for (int i = 0; i < 240; i++, Step())
         {
             ledgeTurn |= nearLedge.transform.right.x > 0;
             wallTurn |= nearWall.transform.right.x > 0;
@@ -517,7 +521,7 @@ public class EnemiesTests : EngineTest
     public void RailWalkerBreaksItsAttackEveryAttackTimeThroughTheStateEvents()
     {
         WalkerRailAI rail = null;
-        Scene(() => { World(); Block(0, -0.5f, 40, 1); Player(2.5f, 1); rail = Robot<WalkerRailAI>(0, 3); rail.AttackTime = 0.5f; });
+        Scene(() => { Floor(40); Player(2.5f, 1); rail = Robot<WalkerRailAI>(0, 3); rail.AttackTime = 0.5f; });
         var animator = rail.GetComponent<RoboticAnimatorController>();
         int[] counts = new int[4];
         animator.AddHandlerEnter<IdleStateBehaviour>((s, e) => counts[0]++);
@@ -525,7 +529,7 @@ public class EnemiesTests : EngineTest
         animator.AddHandlerEnter<IsAttackingStateBehaviour>((s, e) => counts[2]++);
         animator.AddHandlerExit<IsAttackingStateBehaviour>((s, e) => counts[3]++);
 
-        EngineHost.Step(75);
+        Step(75);
         Assert.Equal(new[] { 3, 3, 3, 2 }, counts);
     }
 
@@ -533,13 +537,13 @@ public class EnemiesTests : EngineTest
     public void RoboticTurnAskedForDuringAnAttackWaitsForTheAttackAnimation()
     {
         WalkerLauncherAI walker = null;
-        Scene(() => { World(); Block(0, -0.5f, 40, 1); Player(2.5f, 1); walker = Robot<WalkerLauncherAI>(0, 3); });
-        while (!Get(walker, P.IsAttacking)) EngineHost.Step();
-        EngineHost.Step(6);
+        Scene(() => { Floor(40); Player(2.5f, 1); walker = Robot<WalkerLauncherAI>(0, 3); });
+        while (!Get(walker, P.IsAttacking)) Step();
+        Step(6);
 
         walker.GetComponent<RoboticAnimatorController>().Orientation = -1;
         int frames = 0;
-        while (walker.transform.right.x > 0 && frames < 100) { EngineHost.Step(); frames++; }
+        while (walker.transform.right.x > 0 && frames < 100) { Step(); frames++; }
         Assert.InRange(frames, 22, 27);
     }
 
@@ -564,14 +568,14 @@ public class EnemiesTests : EngineTest
         EnemySpawnerBehaviour spawner = null;
         Scene(() => { World(); Player(3, 0); spawner = Spawner(); });
 
-        EngineHost.Step();
+        Step();
         Assert.Single(Spawns());
-        EngineHost.Step(30);
+        Step(30);
         Assert.Equal(2, Spawns().Length);
-        EngineHost.Step(60);
+        Step(60);
         Assert.Equal(2, Spawns().Length);
         Spawns()[0].TakeDamageFrom(Blow(spawner, 100));
-        EngineHost.Step(31);
+        Step(31);
         Assert.Equal(3, Spawns().Length);
         Assert.Equal(2, spawner.CurrentlyAliveSpawns);
     }
@@ -584,13 +588,13 @@ public class EnemiesTests : EngineTest
         Scene(() => { World(); Player(20, 0); spawner = Spawner(); });
         spawner.Died += (s, e) => died = true;
 
-        EngineHost.Step(60);
+        Step(60);
         Assert.Empty(Spawns());
         spawner.TakeDamageFrom(Blow(spawner, 30));
-        EngineHost.Step();
+        Step();
         Assert.True(spawner && !died);
         spawner.TakeDamageFrom(Blow(spawner, 30));
-        EngineHost.Step();
+        Step();
         Assert.True(!spawner && died);
     }
 }
