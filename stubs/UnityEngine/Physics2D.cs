@@ -60,13 +60,20 @@ namespace UnityEngine
             if (moved) position = p;
         }
 
-        // Drops the part of the velocity that goes against n (n points away from what was hit).
+        // Drops the part of the velocity that goes against n (n points away from what was hit), and
+        // friction (the default material's 0.4) takes up to 0.4 times that from the sliding speed.
         internal void Stop(Vector2 n)
         {
             if (m_IsKinematic) return;
             float vn = Vector2.Dot(mVelocity, n);
-            if (vn < 0f) mVelocity -= n * vn;
+            if (vn >= 0f) return;
+            mVelocity -= n * vn;
+            var t = new Vector2(-n.y, n.x);
+            float vt = Vector2.Dot(mVelocity, t);
+            mVelocity -= t * (Mathf.Sign(vt) * Mathf.Min(Mathf.Abs(vt), Friction * -vn));
         }
+
+        const float Friction = 0.4f;
     }
 
     public class Collider2D : Behaviour
