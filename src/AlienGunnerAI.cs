@@ -16,6 +16,8 @@ public class AlienGunnerAI : EnemyAIController {
 
     public override void Start() {
         base.Start();
+        // The animator's jump requests go through the movement behaviour.
+        GetComponent<HumanoidAnimatorController>().JumpInterface = mMovementBehaviour;
     }
 
     protected override void Update() {

@@ -110,7 +110,8 @@ public class EnemiesTests : EngineTest
             .AddTransition("Attack", "Jump", If("PleaseJump"), If("Grounded"))
             .AddTransition("Attack", "Move", IfNot("PleaseAttack"))
             .AddTransition("Jump", "Move", 1f, If("Grounded")));
-        if (typeof(T) == typeof(AlienMeleeAI)) { go.AddComponent<HumanoidAnimatorController>(); go.AddComponent<HealthBehaviour>(); }
+        go.AddComponent<HumanoidAnimatorController>();
+        if (typeof(T) == typeof(AlienMeleeAI)) go.AddComponent<HealthBehaviour>();
         Health(go, 30);
         Gun(go, bullet);
         var ai = go.AddComponent<T>();
@@ -218,20 +219,24 @@ public class EnemiesTests : EngineTest
             gunner = Enemy<AlienGunnerAI>(0);
             shot = Shot(Obj("Shot", 2, 1, ProjectileLayer, typeof(SpriteRenderer), typeof(BoxCollider2D), typeof(Rigidbody2D)), 0);
         });
+        float top = 0f;
         Func<int, int> jumps = frames =>
         {
             int count = 0;
             for (bool was = Get(gunner, P.IsJumping); frames-- > 0; was = Get(gunner, P.IsJumping))
             {
                 Step();
+                top = Mathf.Max(top, gunner.transform.position.y);
                 if (!was && Get(gunner, P.IsJumping)) count++;
             }
             return count;
         };
 
         Assert.Equal(0, jumps(30));
+        Assert.True(top < 1.1f);
         shot.SetOwner(player.gameObject);
-        Assert.Equal(3, jumps(150));
+        Assert.Equal(2, jumps(150));
+        Assert.True(top > 1.5f);
         Move(shot, 10, 1);
         Assert.Equal(0, jumps(90));
     }
