@@ -1,0 +1,150 @@
+using System;
+using System.Linq;
+using UnityEngine;
+using Xunit;
+using Object = UnityEngine.Object;
+
+/// Jobs 6-9 and 11-13: weapons, projectiles, explosions and beams (shared helpers here).
+public partial class WeaponsTests : EngineTest
+{
+    const int PlayerLayer = 8, EnemyLayer = 9, ProjectileLayer = 10, GroundLayer = 11;
+    static readonly Vector3 At = new Vector3(0, 0, 1);
+
+    static RuntimeAnimatorController Dying()
+    {
+        return new RuntimeAnimatorController("Dying").AddState("Alive")
+            .AddState("Dead", 1f, 1f, ScriptableObject.CreateInstance<DieStateBehaviour>())
+            .AddAnyStateTransition("Dead", false, AnimatorCondition.Trigger("PleaseDie"));
+    }
+
+    static AudioClip Clip(float seconds) { return AudioClip.Create("Clip", (int)(1000 * seconds), 1, 1000, false); }
+
+    /// A poolable prefab, kept inactive; set fills in T's fields.
+    static GameObject Prefab<T>(string name, Action<T> set, params Type[] types) where T : Component
+    {
+        return EngineHost.MakePrefab(name, go => { go.layer = ProjectileLayer; set(go.AddComponent<T>()); go.SetActive(false); }, types);
+    }
+
+    /// A body at (x, y, 1) with a resolver (of full health 100); players are tagged so GameManager finds them.
+    static GameObject Body(int layer, float x, float y, params Type[] more)
+    {
+        var go = new GameObject("Body", new[] { typeof(SpriteRenderer), typeof(Animator), typeof(BoxCollider2D), typeof(BlinkBehaviour) }.Concat(more).ToArray());
+        go.layer = layer;
+        if (layer == PlayerLayer) go.tag = "Player";
+        go.transform.position = new Vector3(x, y, 1);
+        go.GetComponent<Animator>().runtimeAnimatorController = Dying();
+        go.GetComponent<SimpleHealthBehaviour>().MaxHealth = 100;
+        return go;
+    }
+
+    static SimpleHealthBehaviour Target(int layer, float x, float y = 0)
+    {
+        return Body(layer, x, y, typeof(SimpleHealthBehaviour)).GetComponent<SimpleHealthBehaviour>();
+    }
+
+    /// An owner at (x, 0, 1) with a kinematic body and five gun tips (up to down).
+    static WeaponOwner Owner(int layer, float x, params Type[] more)
+    {
+        var go = Body(layer, x, 0, more.Length > 0 ? more : new[] { typeof(SimpleHealthBehaviour) });
+        var owner = go.AddComponent<WeaponOwner>();
+        (go.GetComponent<Rigidbody2D>() ?? go.AddComponent<Rigidbody2D>()).isKinematic = true;
+        owner.GunTips = new GameObject[5];
+        for (int i = 0; i < 5; i++)
+        {
+            owner.GunTips[i] = new GameObject("Tip" + i);
+            owner.GunTips[i].transform.SetParent(owner.transform, false);
+            owner.GunTips[i].transform.localRotation = Quaternion.AngleAxis(90 - 45 * i, Vector3.forward);
+        }
+        return owner;
+    }
+
+    static T Weapon<T>(WeaponOwner owner, GameObject prefab) where T : SimpleWeaponBehaviour
+    {
+        var weapon = owner.gameObject.AddComponent<T>();
+        weapon.ProjectilePrefab = prefab;
+        return weapon;
+    }
+
+    static void Load(Action build, float world = 100)
+    {
+        Scene(() => { World(world); build(); });
+        EngineHost.Step();
+    }
+
+    /// An explosion 3 units wide (radius 1.5) that lasts 0.5 s and sounds for 1 s.
+    static GameObject Boom(float damage)
+    {
+        return Prefab<ExplosionBehaviour>("Boom", e =>
+        {
+            e.BaseDamage = damage;
+            e.GetComponent<SpriteRenderer>().sprite = Sprite.Create(new Texture2D(200, 200), new Rect(0, 0, 200, 200), Vector2.one / 2);
+            e.GetComponent<Animator>().runtimeAnimatorController = new RuntimeAnimatorController("Boom").AddState("Burst", 0.5f);
+            e.GetComponent<AudioSource>().clip = Clip(1f);
+        }, typeof(SpriteRenderer), typeof(Animator), typeof(AudioSource));
+    }
+
+    static CameraFollower Cam()
+    {
+        var cam = Make<CameraFollower>("Camera", new Vector3(0, 10, -1.5f), typeof(Camera), typeof(Rigidbody2D));
+        cam.GetComponent<Rigidbody2D>().isKinematic = true;
+        return cam;
+    }
+
+    static GameObject[] Live(string name) { return Object.FindObjectsOfType<Transform>().Select(t => t.gameObject).Where(g => g.name == name + "(Clone)").ToArray(); }
+
+    static float Angle(Vector3 v) { return (float)Math.Round(Math.Atan2(v.y, v.x) * 180 / Math.PI); }
+
+    // ---- 6. Weapon upgrades ----
+
+    static WeaponBehaviour PlayerGun(out HealthBehaviour health)
+    {
+        var owner = Owner(PlayerLayer, 0, typeof(Rigidbody2D), typeof(CircleCollider2D), typeof(HumanoidMovementBehaviour), typeof(HealthBehaviour));
+        health = owner.GetComponent<HealthBehaviour>();
+        health.RespawnPoint = Make<RespawnBehaviour>("Respawn", At, typeof(BoxCollider2D));
+        return Weapon<WeaponBehaviour>(owner, Prefab<ProjectileBehaviour>("Shot", p => { }));
+    }
+
+    [Fact]
+    public void UpgradedWeaponFiresAFanOfOwnedShotsThroughThePools()
+    {
+        WeaponBehaviour gun = null;
+        Load(() => gun = PlayerGun(out _));
+
+        gun.AddToCountTemporarily(2, 1f);
+        gun.AttackImmediately();
+        var shots = Live("Shot");
+        Assert.Equal(new[] { 0f, 15f, 30f }, shots.Select(s => Angle(s.transform.right)).OrderBy(a => a));
+        Assert.All(shots, s => Assert.Same(gun.gameObject, s.GetComponent<ProjectileBehaviour>().GetOwner()));
+    }
+
+    [Fact]
+    public void SpreadIsMirroredFacingLeftAndLastsItsLifetimeOnly()
+    {
+        WeaponBehaviour gun = null;
+        Load(() => gun = PlayerGun(out _));
+
+        gun.transform.TurnToDirection(-1);
+        gun.AddToCountTemporarily(2, 1f);
+        gun.AttackImmediately();
+        Assert.Equal(new[] { 150f, 165f, 180f }, Live("Shot").Select(s => Angle(s.transform.right)).OrderBy(a => a));
+        EngineHost.Step(61);
+        gun.AttackImmediately();
+        Assert.Equal(4, Live("Shot").Length);
+    }
+
+    [Fact]
+    public void FireRatePickupsDivideTheIntervalUntilTheOwnerRespawns()
+    {
+        WeaponBehaviour gun = null;
+        HealthBehaviour health = null;
+        Load(() => gun = PlayerGun(out health));
+
+        gun.ModifierPickups = 3; // interval 1 / (1 + ln 4) = 0.42 s
+        gun.EnterAttackState();
+        EngineHost.Step(90, 0.01f);
+        Assert.Equal(3, Live("Shot").Length);
+        health.Respawn();
+        EngineHost.Step(100, 0.01f);
+        Assert.Equal(4, Live("Shot").Length);
+    }
+}
