@@ -92,6 +92,11 @@ public partial class WeaponsTests : EngineTest
 
     static GameObject[] Live(string name) { return Object.FindObjectsOfType<Transform>().Select(t => t.gameObject).Where(g => g.name == name + "(Clone)").ToArray(); }
 
+    static void Near(Vector3 expected, Vector3 actual)
+    {
+        Assert.True((expected - actual).magnitude < 1e-3f, "expected " + expected + ", got " + actual);
+    }
+
     static float Angle(Vector3 v) { return (float)Math.Round(Math.Atan2(v.y, v.x) * 180 / Math.PI); }
 
     // ---- 6. Weapon upgrades ----
@@ -146,5 +151,75 @@ public partial class WeaponsTests : EngineTest
         health.Respawn();
         EngineHost.Step(100, 0.01f);
         Assert.Equal(4, Live("Shot").Length);
+    }
+
+    // ---- 7. Laser ----
+
+    static GameObject Laser(GameObject explosion)
+    {
+        return Prefab<LineProjectileBehaviour>("Laser", l =>
+        {
+            l.MaxDistance = 10;
+            l.FadeOutTime = 0.5f;
+            l.AtStart = Clip(1f);
+            l.ExplosionPrefab = explosion;
+            l.Ignore = 1 << PlayerLayer;
+        }, typeof(LineRenderer));
+    }
+
+    [Fact]
+    public void LaserDamagesWhatItHitsDrawsTheLineAndSetsOffAnExplosionThere()
+    {
+        SimpleWeaponBehaviour gun = null;
+        SimpleHealthBehaviour target = null;
+        Load(() => { Cam(); gun = Weapon<SimpleWeaponBehaviour>(Owner(PlayerLayer, 0), Laser(Boom(0))); target = Target(EnemyLayer, 4); });
+
+        gun.EnterAttackState(ShootingDirection.Forward);
+        Assert.Equal(100 - 10 / 4f, target.GetCurrentHealth());
+        var line = Live("Laser")[0].GetComponent<LineRenderer>();
+        Assert.Equal(At, line.GetPosition(0));
+        Assert.Equal(new Vector3(3.5f, 0, 1), line.GetPosition(1));
+        var boom = Live("Boom").Single();
+        Assert.Equal(new Vector3(3.5f, 0, 1), boom.transform.position);
+        Assert.Same(gun.gameObject, boom.GetComponent<ExplosionBehaviour>().GetOwner());
+    }
+
+    [Fact]
+    public void LaserSkipsIgnoredLayersPressesAButtonOnceAndReachesMaxDistanceOnAMiss()
+    {
+        SimpleWeaponBehaviour gun = null;
+        SimpleHealthBehaviour ally = null;
+        ToggleButton button = null;
+        Load(() =>
+        {
+            gun = Weapon<SimpleWeaponBehaviour>(Owner(PlayerLayer, 0), Laser(null));
+            ally = Target(PlayerLayer, 2);
+            button = Make<ToggleButton>("Button", new Vector3(5, 0, 1), typeof(Animator), typeof(BoxCollider2D));
+        });
+
+        gun.AttackImmediately(ShootingDirection.Forward);
+        Assert.True(button.IsPressed);
+        Assert.Equal(100, ally.GetCurrentHealth());
+        Assert.Equal(new Vector3(4.5f, 0, 1), Live("Laser")[0].GetComponent<LineRenderer>().GetPosition(1));
+        gun.AttackImmediately(ShootingDirection.Up);
+        Near(new Vector3(0, 10, 1), Live("Laser")[1].GetComponent<LineRenderer>().GetPosition(1));
+    }
+
+    [Fact]
+    public void LaserFadesAndReturnsToItsPoolAfterTheLongerOfFadeAndSound()
+    {
+        SimpleWeaponBehaviour gun = null;
+        Load(() => gun = Weapon<SimpleWeaponBehaviour>(Owner(PlayerLayer, 0), Laser(null)));
+
+        gun.AttackImmediately(ShootingDirection.Forward);
+        var laser = Live("Laser")[0];
+        EngineHost.Step(15); // a quarter second of the half second fade
+        Assert.Equal(0.5, laser.GetComponent<LineRenderer>().material.color.a, 1);
+        EngineHost.Step(40); // the fade is over, the one second start sound is not
+        Assert.True(laser.activeSelf);
+        EngineHost.Step(6);
+        Assert.False(laser.activeSelf);
+        gun.AttackImmediately(ShootingDirection.Forward);
+        Assert.Same(laser, Live("Laser")[0]);
     }
 }
