@@ -222,4 +222,94 @@ public partial class WeaponsTests : EngineTest
         gun.AttackImmediately(ShootingDirection.Forward);
         Assert.Same(laser, Live("Laser")[0]);
     }
+
+    // ---- 8. Missiles ----
+
+    static GameObject Missile<T>(float impulse, float force, float lifetime, GameObject smoke = null) where T : MissileBehaviour
+    {
+        return Prefab<T>("Missile", m =>
+        {
+            m.InitialImpulseForce = impulse;
+            m.ConstantForce = force;
+            m.Lifetime = lifetime;
+            m.SmokeTrailPrefab = smoke;
+            m.ExplosionPrefab = Boom(5);
+            m.GetComponent<Rigidbody2D>().gravityScale = 0;
+            m.GetComponent<BoxCollider2D>().isTrigger = true;
+            m.GetComponent<BoxCollider2D>().size = Vector2.one / 5;
+        }, typeof(Rigidbody2D), typeof(BoxCollider2D));
+    }
+
+    [Fact]
+    public void MissileDamagesThePlayerItMeetsThenExplodesLeavingASmokeTrail()
+    {
+        SimpleWeaponBehaviour gun = null;
+        SimpleHealthBehaviour player = null;
+        var smoke = Prefab<ProjectileBehaviour>("Smoke", p => { });
+        Load(() => { Cam(); gun = Weapon<SimpleWeaponBehaviour>(Owner(EnemyLayer, 0), Missile<MissileBehaviour>(5, 0, 2, smoke)); player = Target(PlayerLayer, 3); });
+        var givers = new System.Collections.Generic.List<IDamageGiver>();
+        player.TookDamage += (s, e) => givers.Add(e.DamageGiver);
+
+        gun.AttackImmediately(ShootingDirection.Forward);
+        var missile = Live("Missile")[0];
+        EngineHost.Step(40);
+        Assert.False(missile.activeSelf);
+        Assert.IsType<MissileBehaviour>(givers[0]);
+        Assert.IsNotType<MissileBehaviour>(givers[1]);
+        Assert.InRange(Live("Boom").Single().transform.position.x, 2.3f, 2.5f);
+        Assert.InRange(Live("Smoke").Length, 4, 6);
+    }
+
+    [Fact]
+    public void MissilePassesItsOwnersLayerExplodesAtItsEndButNotWhenItLeavesTheWorld()
+    {
+        SimpleWeaponBehaviour enemyGun = null, playerGun = null;
+        SimpleHealthBehaviour ally = null;
+        Load(() =>
+        {
+            Cam();
+            enemyGun = Weapon<SimpleWeaponBehaviour>(Owner(EnemyLayer, 0), Missile<MissileBehaviour>(2, 0, 1));
+            playerGun = Weapon<SimpleWeaponBehaviour>(Owner(PlayerLayer, -2.5f), enemyGun.ProjectilePrefab);
+            playerGun.transform.TurnToDirection(-1);
+            ally = Target(EnemyLayer, 1);
+        }, 3);
+
+        enemyGun.AttackImmediately(ShootingDirection.Forward);
+        playerGun.AttackImmediately(ShootingDirection.Forward);
+        var missiles = Live("Missile");
+        EngineHost.Step(40);
+        Assert.True(missiles[0].activeSelf);
+        Assert.False(missiles[1].activeSelf);
+        Assert.Empty(Live("Boom"));
+        Assert.Equal(100, ally.GetCurrentHealth());
+        EngineHost.Step(25);
+        Assert.False(missiles[0].activeSelf);
+        Assert.InRange(Live("Boom").Single().transform.position.x, 1.9f, 2.1f);
+    }
+
+    [Fact]
+    public void SeekingMissileTurnsTowardTheClosestPlayerEachStep()
+    {
+        SimpleWeaponBehaviour gun = null;
+        SimpleHealthBehaviour near = null, far = null;
+        Load(() =>
+        {
+            Cam();
+            gun = Weapon<SimpleWeaponBehaviour>(Owner(EnemyLayer, 0), Missile<SeekingMissileBehaviour>(1, 20, 0));
+            far = Target(PlayerLayer, 4);
+            near = Target(PlayerLayer, -2, 2);
+        });
+
+        gun.AttackImmediately(ShootingDirection.Forward);
+        var missile = Live("Missile")[0].transform;
+        for (int i = 0; i < 10; i++)
+        {
+            Vector3 before = missile.position;
+            EngineHost.Step();
+            Near((near.transform.position - before).normalized, missile.right);
+        }
+        EngineHost.Step(60);
+        Assert.True(near.GetCurrentHealth() < 100);
+        Assert.Equal(100, far.GetCurrentHealth());
+    }
 }
