@@ -42,6 +42,16 @@ public partial class WeaponsTests : EngineTest
         return Body(layer, x, y, typeof(SimpleHealthBehaviour)).GetComponent<SimpleHealthBehaviour>();
     }
 
+    /// A damageable body that physics moves, without gravity.
+    static SimpleHealthBehaviour Mover(int layer, float x, float y)
+    {
+        var go = Body(layer, x, y, typeof(Rigidbody2D), typeof(SimpleHealthBehaviour));
+        go.GetComponent<Rigidbody2D>().gravityScale = 0;
+        return go.GetComponent<SimpleHealthBehaviour>();
+    }
+
+    static Vector2 Velocity(Component c) { return c.GetComponent<Rigidbody2D>().velocity; }
+
     /// An owner at (x, 0, 1) with a kinematic body and five gun tips (up to down).
     static WeaponOwner Owner(int layer, float x, params Type[] more)
     {
@@ -310,6 +320,68 @@ public partial class WeaponsTests : EngineTest
         }
         EngineHost.Step(60);
         Assert.True(near.GetCurrentHealth() < 100);
+        Assert.Equal(100, far.GetCurrentHealth());
+    }
+
+    // ---- 9. Black hole ----
+
+    static GameObject BF(float impulse)
+    {
+        var hole = Prefab<BodyOfMassBehaviour>("Hole", b => { b.SuckRadius = 3; b.Include = ~0; b.Mass = 1; b.Lifetime = 0.5f; });
+        return Prefab<BFProjectileBehaviour>("BF", p =>
+        {
+            p.BlackHolePrefab = hole;
+            p.InitialImpulseForce = impulse;
+            p.GetComponent<Rigidbody2D>().gravityScale = 0;
+            p.GetComponent<BoxCollider2D>().isTrigger = true;
+            p.GetComponent<BoxCollider2D>().size = Vector2.one / 5;
+        }, typeof(SpriteRenderer), typeof(Rigidbody2D), typeof(BoxCollider2D));
+    }
+
+    [Fact]
+    public void BFShotMeetingAnEnemyLeavesABlackHoleThatPullsAndHurtsItThenGoes()
+    {
+        SimpleWeaponBehaviour gun = null;
+        SimpleHealthBehaviour enemy = null;
+        Load(() => { gun = Weapon<SimpleWeaponBehaviour>(Owner(PlayerLayer, 0), BF(5)); enemy = Mover(EnemyLayer, 4, 0); });
+
+        gun.AttackImmediately(ShootingDirection.Forward);
+        EngineHost.Step(45);
+        var hole = Live("Hole").Single();
+        Assert.InRange(hole.transform.position.x, 3.3f, 3.5f);
+        Assert.True(enemy.GetCurrentHealth() < 100);
+        Assert.True(Velocity(enemy).x < 0);
+        EngineHost.Step(30);
+        Assert.False(hole.activeSelf);
+    }
+
+    [Fact]
+    public void ReleasingFire1LeavesAHoleThatSparesTheOwnersLayerGrowsAndEndsWithABurst()
+    {
+        var prefab = BF(0);
+        WeaponOwner owner = null;
+        SimpleHealthBehaviour ally = null, enemy = null, far = null;
+        Load(() => { owner = Owner(PlayerLayer, -5); ally = Mover(PlayerLayer, 2, 1.5f); enemy = Mover(EnemyLayer, 2, -1.5f); far = Mover(EnemyLayer, 2, 5); });
+        var shot = Manager<PoolsManager>.Instance.Instantiate(prefab, new Vector3(2, 0, 1), Quaternion.identity);
+        shot.GetComponent<BFProjectileBehaviour>().SetOwner(owner.gameObject);
+        shot.SetActive(true);
+
+        EngineHost.Hold(0, 0, "Fire1");
+        EngineHost.Step(3);
+        Assert.Empty(Live("Hole"));
+        EngineHost.Hold(0, 0);
+        EngineHost.Step();
+        var hole = Live("Hole").Single();
+        Near(new Vector3(2, 0, 1), hole.transform.position);
+        int hits = 0, steps = 0;
+        enemy.TookDamage += (s, e) => hits++;
+        for (; steps < 5; steps++) EngineHost.Step();
+        Assert.True(hole.transform.localScale.x > 0.1f);
+        Assert.True(Velocity(ally).y < 0 && Velocity(enemy).y > 0);
+        Assert.Equal(Vector2.zero, Velocity(far));
+        for (; hole.activeSelf; steps++) EngineHost.Step();
+        Assert.Equal(steps + 1, hits);
+        Assert.Equal(100, ally.GetCurrentHealth());
         Assert.Equal(100, far.GetCurrentHealth());
     }
 }
