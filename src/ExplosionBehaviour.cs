@@ -126,7 +126,7 @@ public class ExplosionBehaviour : MonoBehaviour, IDamageGiver, IPoolable, IHasOw
       }
     }
 
-    var distance = go.DistanceFromContainingBox(mTransform.position);
+    var distance = go.DistanceFromContainingBox((Vector2) mTransform.position);
     // Damage falls off linearly from full at the centre to zero at the radius; at distance 0.75 of
     // radius 1.5 the factor is 0.5.
     var dampeningFactor = 1 - Mathf.Clamp01(distance / mRadius);

@@ -33,7 +33,8 @@ public partial class WeaponsTests : EngineTest
         if (layer == PlayerLayer) go.tag = "Player";
         go.transform.position = new Vector3(x, y, 1);
         go.GetComponent<Animator>().runtimeAnimatorController = Dying();
-        go.GetComponent<SimpleHealthBehaviour>().MaxHealth = 100;
+        var health = go.GetComponent<SimpleHealthBehaviour>();
+        if (health) health.MaxHealth = 100;
         return go;
     }
 
@@ -100,11 +101,19 @@ public partial class WeaponsTests : EngineTest
         return cam;
     }
 
-    static GameObject[] Live(string name) { return Object.FindObjectsOfType<Transform>().Select(t => t.gameObject).Where(g => g.name == name + "(Clone)").ToArray(); }
+    static GameObject[] Live(string name) { return Object.FindObjectsOfType<Transform>().Select(t => t.gameObject).Where(g => g.name.StartsWith(name + "(Clone)")).ToArray(); }
 
     static void Near(Vector3 expected, Vector3 actual)
     {
         Assert.True((expected - actual).magnitude < 1e-3f, "expected " + expected + ", got " + actual);
+    }
+
+    static GameObject Spawn(GameObject prefab, float x, float y, float angle, GameObject owner)
+    {
+        var go = Manager<PoolsManager>.Instance.Instantiate(prefab, new Vector3(x, y, 1), Quaternion.AngleAxis(angle, Vector3.forward));
+        go.GetComponent<IHasOwner<GameObject>>().SetOwner(owner);
+        go.SetActive(true);
+        return go;
     }
 
     static float Angle(Vector3 v) { return (float)Math.Round(Math.Atan2(v.y, v.x) * 180 / Math.PI); }
@@ -362,9 +371,7 @@ public partial class WeaponsTests : EngineTest
         WeaponOwner owner = null;
         SimpleHealthBehaviour ally = null, enemy = null, far = null;
         Load(() => { owner = Owner(PlayerLayer, -5); ally = Mover(PlayerLayer, 2, 1.5f); enemy = Mover(EnemyLayer, 2, -1.5f); far = Mover(EnemyLayer, 2, 5); });
-        var shot = Manager<PoolsManager>.Instance.Instantiate(prefab, new Vector3(2, 0, 1), Quaternion.identity);
-        shot.GetComponent<BFProjectileBehaviour>().SetOwner(owner.gameObject);
-        shot.SetActive(true);
+        Spawn(prefab, 2, 0, 0, owner.gameObject);
 
         EngineHost.Hold(0, 0, "Fire1");
         EngineHost.Step(3);
