@@ -4,7 +4,7 @@ using UnityEngine.SceneManagement;
 /// <summary>
 /// Control the state of progress in the games.
 /// 
-/// At this point, it does nothing.
+/// Saving and loading are done by the SerializationManager.
 /// </summary>
 public class ProgressManager : Manager<ProgressManager>
 {
@@ -23,7 +23,7 @@ public class ProgressManager : Manager<ProgressManager>
     /// </summary>
     public void Save()
     {
-
+        Manager<SerializationManager>.Instance.SaveState();
     }
 
     /// <summary>
@@ -31,6 +31,6 @@ public class ProgressManager : Manager<ProgressManager>
     /// </summary>
     public void Load()
     {
-
+        Manager<SerializationManager>.Instance.LoadState();
     }
 }
