@@ -5,7 +5,7 @@ using UnityEngine.Events;
 
 /// <summary>
 /// Keyboard menu over the child buttons. The vertical axis moves the selection with wraparound,
-/// Fire1 invokes the selected button, and Cancel only plays a sound.
+/// Fire1 invokes the selected button, and Cancel plays a sound and invokes OnCancel.
 /// </summary>
 public class MenuBehaviour : MonoBehaviour
 {
@@ -131,6 +131,7 @@ public class MenuBehaviour : MonoBehaviour
             {
                 mCancelAudio.Play();
             }
+            OnCancel.Invoke();
         }
         // Stored every frame so the next frame can detect the transition onto a full press.
         mPrevVertical = current;
