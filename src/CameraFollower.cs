@@ -347,10 +347,8 @@ public class CameraFollower : MonoBehaviour
         // Update the boundaries on the invisible walls. Due to physics lag, this needs to be done every frame while we're sliding open.
         if(InvisibleWallBounds && oldWidth != width)
         {
-            // These offsets have right and left swapped compared with the InvisibleWallBounds
-            // setter.
-            RightInvisibleWall.offset = (0.5f + mCameraBounds.extents.x) * Vector2.left;
-            LeftInvisibleWall.offset = (0.5f + mCameraBounds.extents.x) * Vector2.right;
+            RightInvisibleWall.offset = (0.5f + mCameraBounds.extents.x) * Vector2.right;
+            LeftInvisibleWall.offset = (0.5f + mCameraBounds.extents.x) * Vector2.left;
         }
     }
     #endregion
