@@ -271,6 +271,9 @@ public static class Scenes
         camera.GetComponent<Grayscale>().enabled = false;
         var follower = camera.GetComponent<CameraFollower>();
         follower.FollowSpeed = new Vector2(4f, 4f);
+        // Leads the player by a quarter of the view's width, easing over at 0.25 a frame.
+        follower.OrientationDeviation = 0.5f;
+        follower.OrientationEaseIn = 0.25f;
         follower.Target = player;
 
         var hud = Child(camera, "HudCanvas", Vector3.zero, 0f);
