@@ -468,7 +468,6 @@ namespace UnityEngine
         }
 
         public static float GetAxisRaw(string axisName) { return sAxes.TryGetValue(axisName, out var v) ? v : 0f; }
-        public static float GetAxis(string axisName) { return GetAxisRaw(axisName); }
         public static bool GetButton(string buttonName) { return sNow.Contains(buttonName); }
         public static bool GetButtonDown(string buttonName) { return sNow.Contains(buttonName) && !sBefore.Contains(buttonName); }
         public static bool GetButtonUp(string buttonName) { return !sNow.Contains(buttonName) && sBefore.Contains(buttonName); }
@@ -595,7 +594,6 @@ namespace UnityEngine.SceneManagement
         }
 
         public static int sceneCountInBuildSettings { get { return sBuild.Count; } }
-        public static int sceneCount { get { return sActive < 0 ? 0 : 1; } }
         static Scene Make(int index) { return new Scene { name = index < 0 ? "" : sBuild[index].Key, buildIndex = index }; }
         public static Scene GetActiveScene() { return Make(sActive); }
         public static Scene GetSceneAt(int index)

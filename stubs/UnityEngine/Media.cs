@@ -141,7 +141,6 @@ namespace UnityEngine
 
         public bool enabled { get { return mEnabled; } set { mEnabled = value; } }
 
-        public Material sharedMaterial { get { return mSharedMaterial; } set { mSharedMaterial = value; } }
         public Material material
         {
             get
@@ -189,12 +188,6 @@ namespace UnityEngine
     public class LineRenderer : Renderer
     {
         [SerializeField] Vector3[] mPositions = new Vector3[2];
-
-        public int positionCount
-        {
-            get { return mPositions.Length; }
-            set { System.Array.Resize(ref mPositions, value < 0 ? 0 : value); }
-        }
 
         public void SetPosition(int index, Vector3 position)
         {

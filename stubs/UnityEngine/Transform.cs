@@ -25,7 +25,7 @@ namespace UnityEngine
         public Quaternion rotation
         {
             get { return mParent == null ? localRotation : mParent.rotation * localRotation; }
-            set { localRotation = mParent == null ? value : Inverse(mParent.rotation) * value; }
+            set { localRotation = mParent == null ? value : Quaternion.Inverse(mParent.rotation) * value; }
         }
         public Vector3 lossyScale
         {
@@ -46,11 +46,10 @@ namespace UnityEngine
         public Vector3 InverseTransformPoint(Vector3 point)
         {
             var p = mParent == null ? point : mParent.InverseTransformPoint(point);
-            var q = Inverse(localRotation) * (p - localPosition);
+            var q = Quaternion.Inverse(localRotation) * (p - localPosition);
             return new Vector3(Div(q.x, localScale.x), Div(q.y, localScale.y), Div(q.z, localScale.z));
         }
         static float Div(float a, float b) { return b == 0f ? 0f : a / b; }
-        static Quaternion Inverse(Quaternion q) { return new Quaternion(-q.x, -q.y, -q.z, q.w); }
 
         public void SetParent(Transform p) { SetParent(p, true); }
         public void SetParent(Transform p, bool worldPositionStays)

@@ -31,7 +31,6 @@ namespace UnityEngine.Events
         List<Delegate> Calls { get { return mCalls ?? (mCalls = new List<Delegate>()); } }
 
         protected void AddCall(Delegate call) { if (call != null) Calls.Add(call); }
-        protected void RemoveCall(Delegate call) { if (call != null) Calls.RemoveAll(d => d.Equals(call)); }
 
         protected void AddPersistentCall(Delegate call)
         {
@@ -41,7 +40,6 @@ namespace UnityEngine.Events
             mPersistentCalls.Add(new PersistentCall { Target = target, Method = call.Method.Name });
         }
 
-        public int GetPersistentEventCount() { return mPersistentCalls == null ? 0 : mPersistentCalls.Count; }
 
         // Persistent calls first, then runtime ones, as the editor's are; calls whose target object
         // has been destroyed are skipped. Listeners added during an Invoke run from the next one on.
@@ -83,7 +81,6 @@ namespace UnityEngine.Events
     public class UnityEvent : UnityEventBase
     {
         public void AddListener(UnityAction call) { AddCall(call); }
-        public void RemoveListener(UnityAction call) { RemoveCall(call); }
         // Host-side: what the editor does when a listener is wired up in the inspector.
         public void AddPersistentListener(UnityAction call) { AddPersistentCall(call); }
         public void Invoke()
@@ -96,7 +93,6 @@ namespace UnityEngine.Events
     public class UnityEvent<T0, T1> : UnityEventBase
     {
         public void AddListener(UnityAction<T0, T1> call) { AddCall(call); }
-        public void RemoveListener(UnityAction<T0, T1> call) { RemoveCall(call); }
         public void AddPersistentListener(UnityAction<T0, T1> call) { AddPersistentCall(call); }
         public void Invoke(T0 arg0, T1 arg1)
         {
@@ -168,7 +164,6 @@ namespace UnityEngine.UI
 
         public void AddOptions(List<OptionData> options) { mOptions.AddRange(options); }
         public void AddOptions(List<string> options) { foreach (var s in options) mOptions.Add(new OptionData(s)); }
-        public void ClearOptions() { mOptions.Clear(); mValue = 0; }
     }
 
     public class Slider : Selectable
