@@ -16,7 +16,6 @@ namespace UnityEngine
     {
         public RequireComponent(Type type) { }
         public RequireComponent(Type type, Type type2) { }
-        public RequireComponent(Type type, Type type2, Type type3) { }
     }
     [AttributeUsage(AttributeTargets.Class)] public sealed class DisallowMultipleComponent : Attribute { }
     [AttributeUsage(AttributeTargets.Class)] public sealed class ExecuteInEditMode : Attribute { }
@@ -153,23 +152,18 @@ namespace UnityEngine
         {
             return GetComponentsInChildren<T>().FirstOrDefault();
         }
-        public T GetComponentInChildren<T>(bool includeInactive)
-        {
-            return GetComponentsInChildren<T>(includeInactive).FirstOrDefault();
-        }
-        public T[] GetComponentsInChildren<T>() { return GetComponentsInChildren<T>(false); }
-        public T[] GetComponentsInChildren<T>(bool includeInactive)
+        public T[] GetComponentsInChildren<T>()
         {
             var result = new List<T>();
-            Collect(this, result, includeInactive);
+            Collect(this, result);
             return result.ToArray();
         }
-        static void Collect<T>(GameObject go, List<T> result, bool includeInactive)
+        // Active objects only; a prefab's objects count by their own active flag.
+        static void Collect<T>(GameObject go, List<T> result)
         {
-            if (!includeInactive && !go.activeInHierarchy && !go.IsPrefab) return;
-            if (!includeInactive && go.IsPrefab && !go.activeSelf) return;
+            if (go.IsPrefab ? !go.activeSelf : !go.activeInHierarchy) return;
             result.AddRange(go.GetComponents<T>());
-            foreach (var child in go.transform.Children.ToArray()) Collect(child.gameObject, result, includeInactive);
+            foreach (var child in go.transform.Children.ToArray()) Collect(child.gameObject, result);
         }
 
         public static GameObject Find(string name)
@@ -198,7 +192,6 @@ namespace UnityEngine
         public T[] GetComponents<T>() { return mGameObject.GetComponents<T>(); }
         public T GetComponentInChildren<T>() { return mGameObject.GetComponentInChildren<T>(); }
         public T[] GetComponentsInChildren<T>() { return mGameObject.GetComponentsInChildren<T>(); }
-        public T[] GetComponentsInChildren<T>(bool includeInactive) { return mGameObject.GetComponentsInChildren<T>(includeInactive); }
     }
 
     public class Behaviour : Component
@@ -252,7 +245,6 @@ namespace UnityEngine
         {
             foreach (var co in Coroutines) if (co.Root == routine) co.Done = true;
         }
-        public void StopCoroutine(Coroutine routine) { if (routine != null) routine.Done = true; }
         public void StopAllCoroutines() { foreach (var co in Coroutines) co.Done = true; }
         public static void print(object message) { Debug.Log(message); }
     }
