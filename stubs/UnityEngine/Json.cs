@@ -19,13 +19,12 @@ namespace UnityEngine
         const int MaxDepth = 10;
         static readonly Assembly EngineAssembly = typeof(JsonUtility).Assembly;
 
-        public static string ToJson(object obj) { return ToJson(obj, false); }
-        public static string ToJson(object obj, bool prettyPrint)
+        public static string ToJson(object obj)
         {
             if (obj == null) return "";
             using (var stream = new MemoryStream())
             {
-                var options = new JsonWriterOptions { Indented = prettyPrint, IndentSize = 4, Encoder = JavaScriptEncoder.UnsafeRelaxedJsonEscaping };
+                var options = new JsonWriterOptions { Encoder = JavaScriptEncoder.UnsafeRelaxedJsonEscaping };
                 using (var w = new Utf8JsonWriter(stream, options)) WriteObject(w, obj, 0);
                 return Encoding.UTF8.GetString(stream.ToArray());
             }

@@ -56,7 +56,7 @@ namespace UnityEngine
             mTime = 0f;
         }
 
-        public void Stop() { mPlaying = false; mTime = 0f; }
+        void Stop() { mPlaying = false; mTime = 0f; }
 
         void OnEnable() { if (mPlayOnAwake && mClip != null) Play(); }
         void OnDisable() { Stop(); }
