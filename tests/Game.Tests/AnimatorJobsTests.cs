@@ -10,9 +10,7 @@ public class AnimatorJobsTests : EngineTest
     {
         var go = new GameObject(name, typeof(SpriteRenderer), typeof(Animator), typeof(BoxCollider2D), typeof(BlinkBehaviour));
         go.transform.position = at;
-        go.GetComponent<Animator>().runtimeAnimatorController = new RuntimeAnimatorController("Dying").AddState("Alive")
-            .AddState("Dead", 1f, 1f, ScriptableObject.CreateInstance<DieStateBehaviour>())
-            .AddAnyStateTransition("Dead", false, AnimatorCondition.Trigger("PleaseDie"));
+        go.GetComponent<Animator>().runtimeAnimatorController = DyingController();
         var h = go.AddComponent<T>();
         h.MaxHealth = health;
         return h;

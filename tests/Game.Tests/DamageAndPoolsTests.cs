@@ -3,14 +3,6 @@ using Xunit;
 
 public class DamageAndPoolsTests : EngineTest
 {
-    static RuntimeAnimatorController DyingController()
-    {
-        return new RuntimeAnimatorController("Dying")
-            .AddState("Alive")
-            .AddState("Dead", 1f, 1f, ScriptableObject.CreateInstance<DieStateBehaviour>())
-            .AddAnyStateTransition("Dead", false, AnimatorCondition.Trigger("PleaseDie"));
-    }
-
     static SimpleHealthBehaviour Target(float maxHealth)
     {
         var go = new GameObject("Target", typeof(SpriteRenderer), typeof(Animator), typeof(BoxCollider2D), typeof(BlinkBehaviour));

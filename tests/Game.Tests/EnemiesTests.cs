@@ -29,9 +29,7 @@ public class EnemiesTests : EngineTest
     static SimpleHealthBehaviour Health(GameObject go, float max)
     {
         if (go.GetComponent<Animator>().runtimeAnimatorController == null)
-            go.GetComponent<Animator>().runtimeAnimatorController = new RuntimeAnimatorController("Dying")
-                .AddState("Alive").AddState("Dead", 1f, 1f, B<DieStateBehaviour>())
-                .AddAnyStateTransition("Dead", false, Trigger("PleaseDie"));
+            go.GetComponent<Animator>().runtimeAnimatorController = DyingController();
         var health = go.GetComponent<SimpleHealthBehaviour>() ?? go.AddComponent<SimpleHealthBehaviour>();
         health.MaxHealth = max;
         return health;

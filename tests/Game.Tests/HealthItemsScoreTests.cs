@@ -47,10 +47,7 @@ public class HealthItemsScoreTests : EngineTest
         var go = new GameObject(name, new[] { typeof(SpriteRenderer), typeof(Animator), typeof(Rigidbody2D), typeof(BoxCollider2D) }.Concat(parts).ToArray());
         go.transform.position = new Vector3(x, y, 1);
         go.GetComponent<BoxCollider2D>().size = new Vector2(1, 2);
-        go.GetComponent<Animator>().runtimeAnimatorController = new RuntimeAnimatorController("Body")
-            .AddState("Alive")
-            .AddState("Dead", 1f, 1f, ScriptableObject.CreateInstance<DieStateBehaviour>())
-            .AddAnyStateTransition("Dead", false, AnimatorCondition.Trigger("PleaseDie"))
+        go.GetComponent<Animator>().runtimeAnimatorController = DyingController()
             .AddTransition("Dead", "Alive", AnimatorCondition.IfNot("IsDead"));
         return go;
     }

@@ -10,9 +10,7 @@ public class PhysicsJobsTests : EngineTest
         var go = new GameObject(name, typeof(SpriteRenderer), typeof(Animator), typeof(BoxCollider2D), typeof(BlinkBehaviour));
         go.transform.position = at;
         go.layer = L(layer);
-        go.GetComponent<Animator>().runtimeAnimatorController = new RuntimeAnimatorController("Dying").AddState("Alive")
-            .AddState("Dead", 1f, 1f, ScriptableObject.CreateInstance<DieStateBehaviour>())
-            .AddAnyStateTransition("Dead", false, AnimatorCondition.Trigger("PleaseDie"));
+        go.GetComponent<Animator>().runtimeAnimatorController = DyingController();
         if (gravity >= 0f) go.AddComponent<Rigidbody2D>().gravityScale = gravity;
         var h = go.AddComponent<SimpleHealthBehaviour>();
         h.MaxHealth = health;

@@ -42,6 +42,15 @@ public abstract class EngineTest : IDisposable
         return gm;
     }
 
+    /// The animator controller of a body that dies: PleaseDie, from any state, enters the death state.
+    protected static RuntimeAnimatorController DyingController()
+    {
+        return new RuntimeAnimatorController("Dying")
+            .AddState("Alive")
+            .AddState("Dead", 1f, 1f, ScriptableObject.CreateInstance<DieStateBehaviour>())
+            .AddAnyStateTransition("Dead", false, AnimatorCondition.Trigger("PleaseDie"));
+    }
+
     protected static T Make<T>(string name, Vector3 position, params Type[] others) where T : Component
     {
         var go = new GameObject(name, others);

@@ -36,9 +36,7 @@ public partial class WeaponsTests : EngineTest
         go.layer = layer;
         if (layer == Player) go.tag = "Player";
         go.transform.position = new Vector3(x, y, 1);
-        go.GetComponent<Animator>().runtimeAnimatorController = new RuntimeAnimatorController("Dying").AddState("Alive")
-            .AddState("Dead", 1f, 1f, ScriptableObject.CreateInstance<DieStateBehaviour>())
-            .AddAnyStateTransition("Dead", false, AnimatorCondition.Trigger("PleaseDie"));
+        go.GetComponent<Animator>().runtimeAnimatorController = DyingController();
         var health = go.GetComponent<SimpleHealthBehaviour>();
         if (health) health.MaxHealth = 100;
         return go;

@@ -46,10 +46,7 @@ public class WorldTests : EngineTest
     {
         var go = new GameObject(name, typeof(SpriteRenderer), typeof(Animator), typeof(BoxCollider2D), typeof(BlinkBehaviour));
         go.transform.SetParent(parent, false);
-        go.GetComponent<Animator>().runtimeAnimatorController = new RuntimeAnimatorController("Dying")
-            .AddState("Alive")
-            .AddState("Dead", 1f, 1f, ScriptableObject.CreateInstance<DieStateBehaviour>())
-            .AddAnyStateTransition("Dead", false, AnimatorCondition.Trigger("PleaseDie"));
+        go.GetComponent<Animator>().runtimeAnimatorController = DyingController();
         return go.AddComponent<SimpleHealthBehaviour>();
     }
 
