@@ -51,6 +51,8 @@ public class HealthWithGibs : SimpleHealthBehaviour {
     }
 
     public override void Die() {
+        OnPreDied();
+
         if (mAudioDie != null) {
             mAudioDie.Play();
         }

@@ -447,7 +447,7 @@ public class EnemiesTests : EngineTest
         Scene(() =>
         {
             World(); player = Player(3, 5);
-            tank = Health(Obj("Tank", 0, 0, EnemyLayer, typeof(SpriteRenderer), typeof(Animator), typeof(BoxCollider2D), typeof(BlinkBehaviour)), 10);
+            tank = Health(Obj("Tank", 0, 0, EnemyLayer, typeof(SpriteRenderer), typeof(Animator), typeof(BoxCollider2D), typeof(BlinkBehaviour), typeof(HealthWithGibs)), 10);
             var go = Obj("Turret", 3, 0, EnemyLayer, typeof(SpriteRenderer), typeof(BoxCollider2D));
             go.transform.SetParent(tank.transform, true);
             Gun(go, bullet);
