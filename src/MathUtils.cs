@@ -42,7 +42,7 @@ public static class MathUtils
         return new Vector3(xy.x, xy.y, WorldUtilities.DefaultZValue);
     }
 
-    public static Vector3 AsVector3(this Vector2 xy, float z)
+    public static Vector3 AsVector3(this Vector2 xy, float z = 0f)
     {
         return new Vector3(xy.x, xy.y, z);
     }

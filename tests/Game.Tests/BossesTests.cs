@@ -479,7 +479,8 @@ public class BossesTests : EngineTest
         Hit(boss.TurretHeads[0].transform, 100);
         Step(150);
         Assert.Equal(3, Alive("Rat").Length);
-        Assert.All(Alive("Rat"), r => Near(new Vector3(-3, 2, 0), r.transform.position));
+        // At the turret's place and depth: the boss's own plane, z 0.
+        Assert.All(Alive("Rat"), r => { Near(new Vector3(-3, 2, 0), r.transform.position); Assert.Equal(0f, r.transform.position.z); });
         Assert.False(boss.GetComponent<SimpleWeaponBehaviour>().IsAttacking());
         MovePlayer(-20);
         Step(120);
