@@ -21,12 +21,11 @@ public class LinearMovingPlatformSeries : MonoBehaviour
                 // Every child needs a BoxCollider2D and a LinearMovingPlatformBehaviour.
                 var prevSize = transform.GetChild(i-1).GetComponent<BoxCollider2D>().size;
                 var thisSize = go.GetComponent<BoxCollider2D>().size;
-                lastDistance = 0.5f * Distance(MinimumDistance, prevSize, MovingVector) + 0.5f * Distance(MinimumDistance, thisSize,
+                lastDistance += 0.5f * Distance(MinimumDistance, prevSize, MovingVector) + 0.5f * Distance(MinimumDistance, thisSize,
                     MovingVector);
             }
-            // Each child is placed at its index times the spacing of the latest pair, so
-            // equal-sized children end up evenly spaced.
-            go.transform.localPosition = i * lastDistance;
+            // Each child stands at the previous child's place plus the spacing of its pair.
+            go.transform.localPosition = lastDistance;
             var behaviour = go.GetComponent<LinearMovingPlatformBehaviour>();
             if(i % 2 == 1)
             {

@@ -30,10 +30,10 @@ public class SinusoidalMovingPlatformBehaviour : MovingPlatformBehaviour
         float theta = GetDeltaTime() + mPrevTheta;
         mPrevTheta = theta;
 
-        // The theta is 2PI-periodic, but we don't want a 2PI period, since it's too slow.
-        theta *= 2 / Period;
+        // The theta is 2PI-periodic: one full turn per Period, shifted by TimeOffset of a turn.
+        theta *= 2 * Mathf.PI / Period;
 
-        theta += Period * TimeOffset;
+        theta += 2 * Mathf.PI * TimeOffset;
         
         // sinusoidal function, scaled/translated to be from [0, 1]
         float t =  0.5f + 0.5f * Mathf.Sin(theta);

@@ -69,16 +69,29 @@ public class WorldTests : EngineTest
     [Fact]
     public void SinusoidalPlatformEasesBetweenItsEnds()
     {
-        SinusoidalMovingPlatformBehaviour p = null;
-        Scene(() => { World(); p = Platform<SinusoidalMovingPlatformBehaviour>(0); p.EndPosition = new Vector2(4, 0); });
+        SinusoidalMovingPlatformBehaviour p = null, q = null;
+        Scene(() =>
+        {
+            World();
+            p = Platform<SinusoidalMovingPlatformBehaviour>(0);
+            q = Platform<SinusoidalMovingPlatformBehaviour>(0);
+            p.EndPosition = q.EndPosition = new Vector2(4, 0);
+            q.TimeOffset = 0.5f;
+        });
 
-        // theta = t / 2 from the midpoint: steps of pi/6 move it less and less toward the end.
-        EngineHost.Step(1, Mathf.PI / 3);
+        // One sine turn per Period (4) from the midpoint: steps of a twelfth of it move it less and
+        // less toward the end; TimeOffset 0.5 is half a turn out of step.
+        EngineHost.Step(1, 1f / 3f);
         Near(3, 0, p.transform);
-        EngineHost.Step(1, Mathf.PI / 3);
+        Near(1, 0, q.transform);
+        EngineHost.Step(1, 1f / 3f);
         Near(2 + Mathf.Sqrt(3), 0, p.transform);
-        EngineHost.Step(1, Mathf.PI / 3);
+        EngineHost.Step(1, 1f / 3f);
         Near(4, 0, p.transform);
+        Near(0, 0, q.transform);
+        EngineHost.Step(12, 1f / 3f);
+        Near(4, 0, p.transform);
+        Near(0, 0, q.transform);
     }
 
     [Fact]
@@ -158,16 +171,20 @@ public class WorldTests : EngineTest
             for (int i = 0; i < 3; i++)
             {
                 c[i] = Platform<LinearMovingPlatformBehaviour>(0);
-                c[i].GetComponent<BoxCollider2D>().size = new Vector2(2, 1);
+                c[i].GetComponent<BoxCollider2D>().size = new Vector2(i < 2 ? 3 : 1, 1);
                 c[i].transform.SetParent(series.transform, false);
             }
         });
 
-        // Spacing 2 * 1 + 0.5 + 2 = 4.5; at half a period the first two are 0.5 apart, edge to edge.
+        // Spacing 2 * 1 + 0.5 + the mean width: 5.5, then 4.5; where neighbours swing toward each
+        // other they are 0.5 apart, edge to edge: the first two at half a period, the last two at one.
         EngineHost.Step(8, 0.25f);
         Near(11, 0, c[0].transform);
-        Near(13.5f, 0, c[1].transform);
-        Near(20, 0, c[2].transform);
+        Near(14.5f, 0, c[1].transform);
+        Near(21, 0, c[2].transform);
+        EngineHost.Step(8, 0.25f);
+        Near(16.5f, 0, c[1].transform);
+        Near(19, 0, c[2].transform);
     }
 
     [Fact]
