@@ -1,6 +1,7 @@
 // Stand-in for part of the Unity engine (plain axis-aligned 2D physics: bodies, colliders, contacts,
 // queries and layers), written for this project from what its scripts call. It is not the engine's code.
 using System;
+using System.Buffers.Binary;
 using System.Collections.Generic;
 using System.IO;
 using System.Runtime.CompilerServices;
@@ -183,7 +184,7 @@ namespace UnityEngine
         static string[] LoadNames()
         {
             var names = new string[32];
-            string path = FindSettings();
+            string path = FindSettings("TagManager.asset");
             if (path == null)
             {
                 string[] builtIn = { "Default", "TransparentFX", "Ignore Raycast", "", "Water", "UI" };
@@ -202,13 +203,13 @@ namespace UnityEngine
             return names;
         }
 
-        static string FindSettings()
+        internal static string FindSettings(string file)
         {
-            string path = Path.Combine(AppContext.BaseDirectory, "ProjectSettings", "TagManager.asset");
+            string path = Path.Combine(AppContext.BaseDirectory, "ProjectSettings", file);
             if (File.Exists(path)) return path;
             for (var dir = new DirectoryInfo(Directory.GetCurrentDirectory()); dir != null; dir = dir.Parent)
             {
-                path = Path.Combine(dir.FullName, "ProjectSettings", "TagManager.asset");
+                path = Path.Combine(dir.FullName, "ProjectSettings", file);
                 if (File.Exists(path)) return path;
             }
             return null;
@@ -235,6 +236,9 @@ namespace UnityEngine
         }
 
         static List<Contact> sContacts = new List<Contact>();
+
+        // The layer collision matrix: a word a layer, bit b set where it collides with layer b.
+        static uint[] sMatrix;
 
         // Per-step snapshot of the colliders taking part.
         static List<Collider2D> sCols = new List<Collider2D>();
@@ -424,7 +428,7 @@ namespace UnityEngine
                 {
                     int j = own ? i + 1 + m : withBody[first + m];
                     Rigidbody2D ba = sBodies[i], bb = sBodies[j];
-                    if (ReferenceEquals(ba, bb)) continue;
+                    if (ReferenceEquals(ba, bb) || !Collides(sCols[i].gameObject.layer, sCols[j].gameObject.layer)) continue;
                     float ox = Overlap(sMin[i].x, sMax[i].x, sMin[j].x, sMax[j].x);
                     float oy = Overlap(sMin[i].y, sMax[i].y, sMin[j].y, sMax[j].y);
                     if (ox < -Touch || oy < -Touch) continue;
@@ -448,6 +452,31 @@ namespace UnityEngine
         }
 
         static float Overlap(float amin, float amax, float bmin, float bmax) { return Mathf.Min(amax, bmax) - Mathf.Max(amin, bmin); }
+
+        static bool Collides(int a, int b)
+        {
+            var matrix = sMatrix ?? (sMatrix = LoadMatrix());
+            return (matrix[a] & (1u << b)) != 0;
+        }
+
+        // Reads m_LayerCollisionMatrix of ProjectSettings/Physics2DSettings.asset, once: the words'
+        // bytes in hex, each word little-endian. Without the file every pair collides.
+        static uint[] LoadMatrix()
+        {
+            var matrix = new uint[32];
+            Array.Fill(matrix, uint.MaxValue);
+            string path = LayerMask.FindSettings("Physics2DSettings.asset");
+            if (path == null) return matrix;
+            foreach (var raw in File.ReadAllLines(path))
+            {
+                string line = raw.Trim();
+                if (!line.StartsWith("m_LayerCollisionMatrix:")) continue;
+                var bytes = Convert.FromHexString(line.Substring("m_LayerCollisionMatrix:".Length).Trim());
+                for (int i = 0; i < matrix.Length && 4 * i + 4 <= bytes.Length; i++)
+                    matrix[i] = BinaryPrimitives.ReadUInt32LittleEndian(bytes.AsSpan(4 * i));
+            }
+            return matrix;
+        }
 
         static bool Dynamic(Rigidbody2D rb) { return rb != null && !rb.isKinematic; }
 

@@ -129,7 +129,7 @@ public partial class WeaponsTests : EngineTest
         {
             var go = Owner(Player, 0, typeof(Rigidbody2D), typeof(CircleCollider2D), typeof(HumanoidMovementBehaviour), typeof(HealthBehaviour)).gameObject;
             health = go.GetComponent<HealthBehaviour>();
-            health.RespawnPoint = Make<RespawnBehaviour>("Respawn", At, typeof(BoxCollider2D));
+            health.RespawnPoint = Make<RespawnBehaviour>("Respawn", new Vector3(0, 5, 1), typeof(BoxCollider2D));
             playerGun = go.AddComponent<WeaponBehaviour>();
             playerGun.ProjectilePrefab = Prefab<ProjectileBehaviour>("Shot", p => { });
         });
@@ -139,8 +139,11 @@ public partial class WeaponsTests : EngineTest
     public void UpgradedWeaponFiresAFanOfOwnedShotsThroughThePools()
     {
         LoadPlayerGun();
+        playerGun.ProjectilePrefab = Scenes.Bullet("Shot");
         playerGun.AddToCountTemporarily(2, 1f);
         playerGun.AttackImmediately();
+        // The shots of a fan start at one point; the Projectile layer does not collide with itself.
+        Step(10);
         Assert.Equal(new[] { 0f, 15f, 30f }, Angles("Shot"));
         Assert.All(Live("Shot"), s => Assert.Same(playerGun.gameObject, s.GetComponent<ProjectileBehaviour>().GetOwner()));
     }
