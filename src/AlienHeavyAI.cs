@@ -31,6 +31,12 @@ public class AlienHeavyAI : EnemyAIController {
         // between them.
         if (d >= IdleThreshold) {
             Halt();
+            // Idling ends the burst cycle too, as leaving range does.
+            if (mShootRoutine != null) {
+                StopCoroutine(mShootRoutine);
+                mShootRoutine = null;
+            }
+            Shoot(false);
         }
         else if (d <= DistanceThreshold) {
             Halt();

@@ -60,7 +60,7 @@ public class EnemySpawnerBehaviour : MonoBehaviour, IDamageResolver
 	{
 		// Spawns only when a prefab is set, the interval has passed, the player is in range, and
 		// the cap is not reached.
-		if (this.EnemyPrefab != null && 
+		if (this.EnemyPrefab != null && this.mRate != 0 &&
 			(Time.time - this.mPrevSpawnTime >= this.InverseRate) && 
 			Vector2.Distance(transform.position, mTarget.transform.position) <= this.DistanceThreshold &&
 			this.mAliveSpawns.Count < this.MaximalAliveSpawns)

@@ -24,13 +24,13 @@ public class FinishedStateBehaviour : StateMachineBehaviour {
 		GameObject lEnergyBullet = Manager<GameManager>.Instance.Players[0];
 		mBehaviour = lEnergyBullet.GetComponent<TagListKillerBehaviour>();
 		mSpawn = true;
+		mCurrentTime = 0;
 		mCamera = UnityEngine.Object.FindObjectOfType<CameraFollower>().gameObject.transform;
 		mHudAnimator = mCamera.GetComponentInChildren<HudAnimatorController>();
 	}
 
 	public override void OnStateUpdate(Animator animator, AnimatorStateInfo stateInfo, int layerIndex)
 	{
-		// mCurrentTime is never reset on entry, so a second visit fires Finish at once.
 		if (mCurrentTime >= mWaitTime)
 		{
 			// The trigger is set again on every update after the wait until the state is left.

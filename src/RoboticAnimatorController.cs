@@ -128,8 +128,13 @@ public class RoboticAnimatorController : OrientableGroundedAnimatorController
 
         // No longer
         base.SetOrientation(value);
-        // Cleared only after the turn is applied. If the object is disabled mid-wait, the
-        // coroutine stops and this flag stays true, which blocks turning during later attacks.
+        // Cleared after the turn is applied, or in OnDisable when the object is disabled mid-wait.
+        mAlreadyTurning = false;
+    }
+
+    void OnDisable()
+    {
+        // A disable stops the waiting coroutine, so its turn will not come.
         mAlreadyTurning = false;
     }
 

@@ -13,10 +13,10 @@ public class ShrinkStateBehaviour : StateMachineBehaviour
 	
 	public override void OnStateExit(Animator animator, AnimatorStateInfo stateInfo, int layerIndex)
 	{
-		// GetComponentInChildren skips inactive objects, so a missing beam gives null and the next
-		// line throws.
+		// GetComponentInChildren skips inactive objects, so a missing beam gives null and nothing
+		// is destroyed.
 		ContinuousBeamBehaviour lBeam = animator.gameObject.transform.root.GetComponentInChildren<ContinuousBeamBehaviour>();
-		if(lBeam.gameObject.activeInHierarchy)
+		if(lBeam != null && lBeam.gameObject.activeInHierarchy)
 		{
 			// Destroy is deferred to the end of the frame, not immediate.
 			UnityEngine.Object.Destroy(lBeam.gameObject);

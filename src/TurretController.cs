@@ -45,8 +45,9 @@ public sealed class TurretController : AIController
     void OnDisable()
     {
 
-        // When disabled, a Rigidbody2D is added so the freed turret falls.
-        gameObject.AddComponent<Rigidbody2D>();
+        // When disabled once freed, a Rigidbody2D is added so the freed turret falls.
+        if (transform.parent == null && GetComponent<Rigidbody2D>() == null)
+            gameObject.AddComponent<Rigidbody2D>();
         mWeapon.ExitAttackState();
     }
 

@@ -271,6 +271,12 @@ public class EnemiesTests : EngineTest
         Move(player, 3, 1);
         Step(10);
         Assert.True(Attacking(heavy));
+        Move(player, 20, 1); // straight from range to idle
+        Step();
+        for (int i = 0; i < 40; i++, Step()) Assert.False(Attacking(heavy));
+        Move(player, 3, 1);
+        Step(10);
+        Assert.True(Attacking(heavy));
         Move(player, 8, 1);
         Step();
         Assert.False(Attacking(heavy));

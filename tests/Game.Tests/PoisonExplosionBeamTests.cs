@@ -166,6 +166,10 @@ public partial class WeaponsTests
         beamGun.ExitAttackState();
         Step(20);
         Assert.Empty(Live("Beam"));
+        var lone = new GameObject("Lone"); // a part with no beam above it, touching nothing
+        lone.transform.position = Vector3.up * 50;
+        BeamPart(lone, 0, 1).GetComponent<BeamAnimatorController>().Shrink();
+        Step(20);
     }
 
     [Fact]
