@@ -57,9 +57,9 @@ public class BFProjectileBehaviour : PhysicalProjectileBehaviour
     /// </summary>
     private void SpawnBlackHole()
     {
-        // Uses the local position with the same parent, so the black hole appears where the
-        // projectile is in the same space.
-        SceneUtilities.BlackHole(transform.localPosition, transform.rotation, transform.parent, GetOwner(), BlackHolePrefab);
+        // Uses the local position and rotation with the same parent, so the black hole appears
+        // where the projectile is in the same space.
+        SceneUtilities.BlackHole(transform.localPosition, transform.localRotation, transform.parent, GetOwner(), BlackHolePrefab);
         WaitForImpactAudioThenDestroy();
     }
     #endregion

@@ -145,9 +145,9 @@ public class BodyOfMassBehaviour : MonoBehaviour, IDamageGiver, IPoolable, IHasO
             rb.velocity -= GetVelocity(rb);
             if(rb.velocity.sqrMagnitude > 10.0f)
             {
-                // Scaling by 10 / sqrMagnitude lowers the speed but does not reach an exact cap; a
-                // speed of 5 (squared 25) becomes 2.
-                rb.velocity *= 10.0f / rb.velocity.sqrMagnitude;
+                // Scaling by the root of 10 / sqrMagnitude caps the speed at the root of 10; a
+                // speed of 5 (squared 25) becomes 3.16.
+                rb.velocity *= Mathf.Sqrt(10.0f / rb.velocity.sqrMagnitude);
             }
         }
     }
@@ -229,7 +229,7 @@ public class BodyOfMassBehaviour : MonoBehaviour, IDamageGiver, IPoolable, IHasO
         rb.velocity += GetVelocity(rb);
         if(rb.velocity.sqrMagnitude > 10.0f)
         {
-            rb.velocity *= 10.0f / rb.velocity.sqrMagnitude;
+            rb.velocity *= Mathf.Sqrt(10.0f / rb.velocity.sqrMagnitude);
         }
     }
 

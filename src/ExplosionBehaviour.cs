@@ -49,10 +49,10 @@ public class ExplosionBehaviour : MonoBehaviour, IDamageGiver, IPoolable, IHasOw
     mRadius = 1.5f * mSpriteRenderer.bounds.extents.x;
 
     var animatorContollerInfo = GetComponent<Animator>().GetCurrentAnimatorStateInfo(0);
-    // Playback time is speed times clip length as written, read once in Awake from the state at
-    // that moment.
-    mAnimationSeconds = animatorContollerInfo.speed * animatorContollerInfo.length;
-    mAudioSeconds = mAudioSource.pitch * mAudioSource.clip.length;
+    // Playback time is clip length divided by speed (or pitch), read once in Awake from the state
+    // at that moment.
+    mAnimationSeconds = animatorContollerInfo.length / animatorContollerInfo.speed;
+    mAudioSeconds = mAudioSource.clip.length / mAudioSource.pitch;
   }
 
   public void OnEnable()
@@ -103,7 +103,7 @@ public class ExplosionBehaviour : MonoBehaviour, IDamageGiver, IPoolable, IHasOw
 
     var go = collider.gameObject;
     // With no owner, players are spared unless self-damage is allowed; with an owner, only the
-    // owner itself is spared.
+    // owner itself is spared, unless it is a player and self-damage is allowed.
     if (GetOwner() == null)
     {
       if (!PlayerCanDamageHimself)
@@ -120,7 +120,7 @@ public class ExplosionBehaviour : MonoBehaviour, IDamageGiver, IPoolable, IHasOw
     }
     else
     {
-      if (GetOwner() == collider.gameObject)
+      if (GetOwner() == collider.gameObject && !(PlayerCanDamageHimself && Array.IndexOf(Manager<GameManager>.Instance.Players, go) != -1))
       {
         return;
       }

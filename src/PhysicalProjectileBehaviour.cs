@@ -66,8 +66,8 @@ public class PhysicalProjectileBehaviour : ProjectileBehaviour
         {
             WaitForImpactAudioThenDestroy();
         }
-            // Check lifetime
-        else if(Lifetime != 0.0f && Time.time - mTime >= Lifetime)
+            // Check lifetime, unless the shot is already ended and waits for its sounds
+        else if(mCollider.enabled && Lifetime != 0.0f && Time.time - mTime >= Lifetime)
         {
             StartCoroutine(CallEndOfLife(0.0f));
         }

@@ -115,10 +115,9 @@ public class PoisonBallBehaviour : ProjectileBehaviour
             PoisonBallBehaviour projectile = shot.GetComponent<PoisonBallBehaviour>();
             projectile.SetOwner(GetOwner());
             projectile.Spawns = Spawns - 1;
-            // Pooled objects are reset by Recycle, so this increment gives the child one
-            // generation more than a fresh ball; it must be set before SetActive, which runs
-            // OnEnable and reads DerivedCount.
-            projectile.DerivedCount++;
+            // The child is one generation past this ball, whatever the copy held; it must be set
+            // before SetActive, which runs OnEnable and reads DerivedCount.
+            projectile.DerivedCount = DerivedCount + 1;
             shot.SetActive(true);
         }
     }

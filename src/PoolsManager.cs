@@ -198,7 +198,7 @@ public class PoolsManager : Manager<PoolsManager>
     public void Clear()
     {
         // Drops the dictionary without destroying queued objects; a later EndOfLifeHander for a
-        // cleared prefab finds no pool.
+        // cleared prefab registers its pool again.
         mPools.Clear();
     }
 
@@ -211,6 +211,7 @@ public class PoolsManager : Manager<PoolsManager>
     ) {
         // Deactivate before enqueueing so a pooled object never runs while it waits for reuse.
         instance.SetActive(false);
+        Register(prefabid);
         Queue<GameObject> pool;
         mPools.TryGetValue(prefabid, out pool);
         pool.Enqueue(instance);

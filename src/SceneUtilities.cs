@@ -110,7 +110,7 @@ public static class SceneUtilities
     public static void BlackHole(Transform transform, GameObject blackHolePrefab)
     {
         // The owner is the GameObject of the given transform.
-        BlackHole(transform.position, transform.rotation, transform.parent, transform.gameObject, blackHolePrefab);
+        BlackHole(transform.localPosition, transform.localRotation, transform.parent, transform.gameObject, blackHolePrefab);
     }
 
     public static void BlackHole(Vector3 position, Quaternion rotation, Transform parent, GameObject owner, GameObject blackHolePrefab)

@@ -72,6 +72,7 @@ public class DamageAndPoolsTests : EngineTest
 
         var first = pools.Instantiate(prefab, new Vector3(1, 2, 0), Quaternion.identity);
         first.SetActive(true);
+        pools.Clear(); // while the first is out
         EngineHost.Step(40, 0.02f);
         Assert.False(first.activeSelf);
 

@@ -39,8 +39,13 @@ public partial class WeaponsTests
         Load(() => { owner = Owner(Player, -8); enemy = Target(Enemy, 5); ground = Make<BoxCollider2D>("Ground", new Vector3(0, -1, 1)); });
         ground.size = new Vector2(20, 1);
         ground.gameObject.layer = Ground;
-        Spawn(Ball(1), 0, 0, -90, owner.gameObject);
+        var splitting = Ball(1);
+        splitting.GetComponent<PrefabReference>().Prefab = Ball(0); // it splits into balls of another prefab
+        Spawn(splitting, 0, 0, -90, owner.gameObject);
+        Live("Ball").Single().GetComponent<PoisonBallBehaviour>().DerivedCount = 1; // a first split's child
         Spawn(Ball(0), 5, 1.5f, -90, owner.gameObject);
+        while (Live("Ball").Length < 3) Step();
+        Assert.Equal(new[] { 2, 2 }, Live("Ball").Where(b => b.transform.position.x < 3).Select(b => b.GetComponent<PoisonBallBehaviour>().DerivedCount));
         Step(45);
         Assert.Empty(Live("Ball"));
         Assert.Equal(3, Live("Sludge").Length); // the first ball's and its two children's

@@ -299,7 +299,7 @@ public partial class WeaponsTests : EngineTest
     [Fact]
     public void BFShotMeetingAnEnemyLeavesABlackHoleThatHurtsIt()
     {
-        Load(() => { gun = Gun(Owner(Player, 0), BF(5)); enemy = Target(Enemy, 4, 0, true); });
+        Load(() => { gun = Gun(owner = Owner(Player, 0), BF(5)); enemy = Target(Enemy, 4, 0, true); });
         gun.AttackImmediately(Forward);
         Step(45);
         var hole = Live("Hole").Single();
@@ -308,6 +308,13 @@ public partial class WeaponsTests : EngineTest
         Assert.True(Velocity(enemy).x < 0);
         Step(30);
         Assert.False(hole.activeSelf);
+        var spawner = new GameObject("Spawner").transform; // under a moved and turned parent
+        spawner.SetParent(owner.transform, false);
+        spawner.localPosition = new Vector3(1, 2, 0);
+        owner.transform.rotation = Quaternion.AngleAxis(90, Vector3.forward);
+        SceneUtilities.BlackHole(spawner, gun.GetComponent<SimpleWeaponBehaviour>().ProjectilePrefab.GetComponent<BFProjectileBehaviour>().BlackHolePrefab);
+        Near(spawner.position, Live("Hole").Single().transform.position);
+        Near(spawner.right, Live("Hole").Single().transform.right);
     }
 
     [Fact]
@@ -323,6 +330,9 @@ public partial class WeaponsTests : EngineTest
         Step();
         var hole = Live("Hole").Single();
         Near(new Vector3(2, 0, 1), hole.transform.position);
+        ally.GetComponent<Rigidbody2D>().velocity = new Vector2(0, -20);
+        Step();
+        Assert.Equal(Mathf.Sqrt(10), Velocity(ally).magnitude, 3); // a fast body slows to the cap
         int hits = 0, steps = 0;
         enemy.TookDamage += (s, e) => hits++;
         for (; steps < 5; steps++) Step();
