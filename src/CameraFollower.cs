@@ -347,8 +347,10 @@ public class CameraFollower : MonoBehaviour
         // Update the boundaries on the invisible walls. Due to physics lag, this needs to be done every frame while we're sliding open.
         if(InvisibleWallBounds && oldWidth != width)
         {
-            RightInvisibleWall.offset = (0.5f + mCameraBounds.extents.x) * Vector2.right;
-            LeftInvisibleWall.offset = (0.5f + mCameraBounds.extents.x) * Vector2.left;
+            if(RightInvisibleWall)
+                RightInvisibleWall.offset = (0.5f + mCameraBounds.extents.x) * Vector2.right;
+            if(LeftInvisibleWall)
+                LeftInvisibleWall.offset = (0.5f + mCameraBounds.extents.x) * Vector2.left;
         }
     }
     #endregion

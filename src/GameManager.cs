@@ -112,7 +112,8 @@ public class GameManager : Manager<GameManager>
         foreach (var finishObject in finishObjects)
         {
             var finish = finishObject.GetComponent<FinishBehaviour>();
-            Debug.LogFormat("Found finish: {0}", finish.gameObject);
+            if (finish)
+                Debug.LogFormat("Found finish: {0}", finish.gameObject);
         }
     }
 

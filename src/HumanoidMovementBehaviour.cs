@@ -270,8 +270,8 @@ public class HumanoidMovementBehaviour : MonoBehaviour, IMovement {
     /// Gets the current horizontal speed.
     /// </summary>
     public float GetCurrentHorizontalSpeed() {
-        // Uses the full velocity magnitude, so vertical speed is counted as well.
-        return mRigidbody.velocity.magnitude;
+        // Only the horizontal part of the velocity counts.
+        return Mathf.Abs(mRigidbody.velocity.x);
     }
 
     /// <summary>
@@ -298,8 +298,8 @@ public class HumanoidMovementBehaviour : MonoBehaviour, IMovement {
     /// </summary>
     public float[] HeightReached(float height) {
         float a = InitialJumpImpulse;
-        float b = Physics2D.gravity.y;
-        // Solves g*t^2 + v0*t - height = 0, the jump height over time with no extra jump force.
+        float b = 0.5f * Physics2D.gravity.y;
+        // Solves g/2*t^2 + v0*t - height = 0, the jump height over time with no extra jump force.
         return MathUtils.SolveQuadratic(b, a, -1 * height);
     }
 
@@ -311,7 +311,7 @@ public class HumanoidMovementBehaviour : MonoBehaviour, IMovement {
     /// </summary>
     public void HeightReached(float height, out float x1, out float x2) {
         float a = InitialJumpImpulse;
-        float b = Physics2D.gravity.y;
+        float b = 0.5f * Physics2D.gravity.y;
         MathUtils.SolveQuadratic(b, a, -1 * height, out x1, out x2);
     }
 
@@ -320,8 +320,8 @@ public class HumanoidMovementBehaviour : MonoBehaviour, IMovement {
     /// </summary>
     public float JumpHeightAtTime(float t) {
         float a = InitialJumpImpulse;
-        float b = Physics2D.gravity.y;
-        // Height as v0*t + g*t^2; the usual one-half factor on gravity does not appear here.
+        float b = 0.5f * Physics2D.gravity.y;
+        // Height as v0*t + g/2*t^2.
         return MathUtils.ComputeQuadratic(b, a, 0, t);
     }
 }

@@ -76,9 +76,9 @@ public abstract class ItemBehaviour : MonoBehaviour {
             mAudioSource.Play();
             mSpriteRederer.enabled = false;
             mCollider.enabled = false;
-            // The item is hidden and inert at once but survives until the sound ends; the delay
-            // multiplies by pitch instead of dividing, so it matches only at pitch 1.
-            Destroy(gameObject, mAudioSource.pitch * mAudioSource.clip.length);
+            // The item is hidden and inert at once but survives until the sound ends, its length
+            // divided by the pitch.
+            Destroy(gameObject, mAudioSource.clip.length / mAudioSource.pitch);
         } else {
             Destroy(gameObject);
         }

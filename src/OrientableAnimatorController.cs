@@ -44,8 +44,8 @@ public class OrientableAnimatorController : MonoBehaviour
 		{
 			mAnim.SetFloat(AnimatorParameterNames.HorizontalAsFloat, value);
 			mAnim.SetInteger(AnimatorParameterNames.Horizontal, Math.Sign(value));
-			// Passes the raw value through, so facing follows the input's sign, not its size.
-			Orientation = value;
+			// Passes the sign on, so facing follows the input's sign, not its size.
+			Orientation = Math.Sign(value);
 		}
 	}
 	

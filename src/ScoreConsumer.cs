@@ -50,7 +50,8 @@ public class ScoreConsumer : MonoBehaviour
         if (mHealth && AddLifeAfter > 0)
         {
             mRemainder += value;
-            if (mRemainder >= AddLifeAfter)
+            // One life for each threshold crossed.
+            while (mRemainder >= AddLifeAfter)
             {
                 // Just in case we've added more than 'Value' points...
                 mRemainder -= AddLifeAfter;

@@ -349,7 +349,8 @@ public class EnemiesTests : EngineTest
 
         Assert.False(jumpsFor(-2.5f, 1, 10));  // from behind
         Assert.False(jumpsFor(2.5f, 3, -10));  // passes over its head
-        Assert.False(jumpsFor(2.5f, 1, -2));   // too slow: lands before it comes
+        Assert.False(jumpsFor(2.5f, 1, -1));   // too slow: lands before it comes
+        Assert.True(jumpsFor(2.5f, 1.9f, -5)); // 0.9 up, below the 1.27 that a jump of 5 reaches
         Assert.True(jumpsFor(2.5f, 1, -10));
         Assert.True(melee.GetComponent<Rigidbody2D>().velocity.y > 0);
     }
