@@ -87,6 +87,10 @@ public class CircularMovingPlatformSeries : MonoBehaviour
         // Get the center. Other platforms will rotate about this.
         Center = transform.position;
 
+        // Children are spawned only in play: copies spawned in the editor would stay in the scene.
+        if (!Application.isPlaying)
+            return;
+
         // Allocate arrays
         mChildren = new GameObject[Count];
         // Count sets the size of the arrays. Periods, Radii, TimeOffsets, Reverses and ChildPrefabs

@@ -44,9 +44,15 @@ public class LifetimeBehaviour : MonoBehaviour {
         var color = new Color(1, 1, 1, alpha);
 
         mMaterial.color = color;
-        // Requires a ParticleSystem on the object; new particles live no longer than the object
+        // With a ParticleSystem on the object, new particles live no longer than the object
         // itself.
-        mParticleSystem.startLifetime = lifeLeft;
+        if (mParticleSystem)
+            mParticleSystem.startLifetime = lifeLeft;
+    }
+
+    private void OnDestroy() {
+        // The material that Awake instanced goes with this object.
+        Destroy(mMaterial);
     }
 
 }

@@ -44,9 +44,12 @@ public class PushButton : ButtonBase
 
     private System.Collections.IEnumerator PressOnceRoutine(GameObject go)
     {
+        // An object already resting on the button stays on it after the press.
+        bool resting = mActiveColliders.Contains(go);
         HandleEnter(go);
         // Holds the press for 0.1 s, long enough for the base Update to see it.
         yield return new WaitForSeconds(0.1f);
-        HandleExit(go); 
+        if (!resting)
+            HandleExit(go); 
     }
 }

@@ -486,6 +486,8 @@ namespace UnityEngine
             }
         }
         public static void Quit() { EngineHost.QuitRequested = true; }
+        // There is no editor here: scripts always run in play.
+        public static bool isPlaying { get { return true; } }
     }
 
     public enum CursorLockMode { None, Locked, Confined }

@@ -266,13 +266,14 @@ public class WorldTests : EngineTest
     public void GibsAndLifetimeObjectsFadeAndAreDestroyedAfterTheirLifetime()
     {
         GibBehaviour gib = null;
-        LifetimeBehaviour effect = null;
+        LifetimeBehaviour effect = null, glow = null;
         Scene(() =>
         {
             World();
             gib = Make<GibBehaviour>("Gib", Vector3.zero, typeof(SpriteRenderer), typeof(ParticleSystem));
             effect = Make<LifetimeBehaviour>("Smoke", Vector3.zero, typeof(SpriteRenderer), typeof(ParticleSystem));
-            gib.Lifetime = effect.Lifetime = 2f;
+            glow = Make<LifetimeBehaviour>("Glow", Vector3.zero, typeof(SpriteRenderer)); // no particles
+            gib.Lifetime = effect.Lifetime = glow.Lifetime = 2f;
         });
 
         EngineHost.Step(4, 0.25f);
@@ -281,9 +282,11 @@ public class WorldTests : EngineTest
             Assert.Equal(0.5f, c.GetComponent<SpriteRenderer>().material.color.a, 3);
             Assert.Equal(1f, c.GetComponent<ParticleSystem>().startLifetime, 3);
         }
+        Assert.Equal(0.5f, glow.GetComponent<SpriteRenderer>().material.color.a, 3);
         EngineHost.Step(4, 0.25f);
         Assert.True(gib == null);
         Assert.True(effect == null);
+        Assert.True(glow == null);
     }
 
     [Fact]
