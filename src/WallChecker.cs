@@ -21,6 +21,10 @@ public class WallChecker : MonoBehaviour
     public void FixedUpdate()
     {
 
+        // The ray starts inside this object's own collider, so for this cast queries may not hit
+        // the colliders they start in.
+        bool startInColliders = Physics2D.queriesStartInColliders;
+        Physics2D.queriesStartInColliders = false;
         // Ray length is the half width plus a margin, so only walls touching the front edge count.
         WallInFront = WorldUtilities.Raycast(
             mCollider.bounds.center,
@@ -28,5 +32,6 @@ public class WallChecker : MonoBehaviour
           mCollider.bounds.extents.x + 2 * WorldUtilities.PhysicsErrorMargin,
           Physics2D.DefaultRaycastLayers
         ).collider != null;
+        Physics2D.queriesStartInColliders = startInColliders;
     }
 }

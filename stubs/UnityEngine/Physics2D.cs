@@ -220,6 +220,8 @@ namespace UnityEngine
     {
         public const int DefaultRaycastLayers = -5;
         public static Vector2 gravity { get; set; } = new Vector2(0f, -9.81f);
+        // When on, a cast hits a collider that holds its start at distance 0; off unless set.
+        public static bool queriesStartInColliders { get; set; }
 
         const float Touch = 1e-3f;       // boxes this close still touch (keeps resting contacts steady)
         const float Shrink = 1e-4f;      // casts see boxes this much smaller: grazing or touching at the start is no hit
@@ -251,6 +253,7 @@ namespace UnityEngine
             sCols.Clear();
             sBodies.Clear();
             gravity = new Vector2(0f, -9.81f);
+            queriesStartInColliders = false;
         }
 
         // ---- queries ----
@@ -353,7 +356,7 @@ namespace UnityEngine
                 Box(c, out var omn, out var omx);
                 var grow = new Vector2(half.x - Shrink, half.y - Shrink);
                 if (!Slab(origin, d, omn - grow, omx + grow, out float enter, out float exit, out Vector2 normal)) continue;
-                if (enter < 0f || exit < 0f) continue;
+                if (exit < 0f || (enter < 0f && !queriesStartInColliders)) continue;
                 float t = Mathf.Max(enter, 0f);
                 if (t > distance || t >= best) continue;
                 best = t;

@@ -206,6 +206,19 @@ public class EnemiesTests : EngineTest
     }
 
     [Fact]
+    public void AWallCheckerSeesOnlyAWallAtItsFrontEvenWhereCastsStartInColliders()
+    {
+        WallChecker checker = null;
+        Scene(() => { World(); checker = Obj("Checker", 0, 0, EnemyLayer, typeof(BoxCollider2D)).AddComponent<WallChecker>(); });
+        Physics2D.queriesStartInColliders = true; // Unity's default setting
+        Step();
+        Assert.False(checker.WallInFront);
+        Block(0.51f, 0, 0.1f, 1);
+        Step();
+        Assert.True(checker.WallInFront);
+    }
+
+    [Fact]
     public void GunnerJumpsForPlayerBulletsAndHoldsTheChoice()
     {
         AlienGunnerAI gunner = null;
