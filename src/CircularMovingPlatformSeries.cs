@@ -114,7 +114,7 @@ public class CircularMovingPlatformSeries : MonoBehaviour
     private void MakeChild(int i)
     {
         // Don't really need a poolable component or anything here.
-        mChildren[i] = (GameObject)Instantiate(ChildPrefabs[i]);
+        mChildren[i] = Instantiate(ChildPrefabs[i]);
         // Each child needs a Rigidbody2D; without one, MoveChild throws every physics step.
         mRigidbodies[i] = mChildren[i].GetComponent<Rigidbody2D>();
 
