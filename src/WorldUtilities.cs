@@ -53,14 +53,14 @@ public static class WorldUtilities
         Collider2D collider = bullet.GetComponent<Collider2D>();
         Rigidbody2D bulletRigidbody = bullet.GetComponent<Rigidbody2D>();
 
-        int bulletIgnoreLayer = 1 << subject.layer;
+        int subjectLayerMask = 1 << subject.layer;
 
         return Boxcast(
             collider.bounds,                                                       // box
             0f,                                                                    // angle
             bulletRigidbody.velocity.normalized,                                   // direction
             2.0f * ComponentUtils.DistanceTo(subject, collider) + PhysicsErrorMargin, // distance
-            bulletIgnoreLayer                                                      // layerMask
+            subjectLayerMask                                                       // layerMask
         );
     }
 
