@@ -21,7 +21,6 @@ public class LinearMovingPlatformBehaviour : MovingPlatformBehaviour
         theta *= 2.0f / Period;
         // 0.5 + 0.5 * x maps a wave value in -1..1 to a 0..1 blend factor for Mix.
         var wave = 0.5f + 0.5f * MathUtils.TriangleWave(theta - 0.5f);
-        var position = MathUtils.Mix(StartPosition, EndPosition, wave);
-        return position;
+        return MathUtils.Mix(StartPosition, EndPosition, wave);
     }
 }

@@ -46,7 +46,6 @@ public class LinearMovingPlatformSeries : MonoBehaviour
         var comp = MathUtils.Project(size, offset);
         // 2 * offset covers the combined swing of two neighbours that each move offset to one
         // side. The jump gap and the projected size are then added on top.
-        var dist = 2.0f * offset + offset.normalized * jumpDistance + comp;
-        return dist;
+        return 2.0f * offset + offset.normalized * jumpDistance + comp;
     }
 }
