@@ -157,7 +157,7 @@ public static class MathUtils
     /// assuming the up direction of the plane is in the positive y direction, which
     /// is an assumption we (currently) make every time we use up, down, or forward.
     /// </summary>
-    /// <param name="directiion"></param>
+    /// <param name="direction"></param>
     /// <returns></returns>
     public static bool InUpperClosedHalfPlane(this Vector2 direction)
     {
@@ -171,7 +171,7 @@ public static class MathUtils
     /// assuming the up direction is in the positive y direction, which
     /// is an assumption we (currently) make every time we use up, down, or forward.
     /// </summary>
-    /// <param name="directiion"></param>
+    /// <param name="direction"></param>
     /// <returns></returns>
     public static bool InUpperOpenHalfPlane(this Vector2 direction)
     {
