@@ -85,7 +85,7 @@ public class BlinkBehaviour : MonoBehaviour
             seconds -= Time.deltaTime;
             // Toggles the renderer every frame, so how fast it flickers depends on the frame rate,
             // not on the seconds value.
-            mRenderer.enabled = mRenderer.enabled ? false : true;
+            mRenderer.enabled = !mRenderer.enabled;
             yield return null;
         }
 

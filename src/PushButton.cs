@@ -12,7 +12,7 @@ public class PushButton : ButtonBase
     protected override bool GetIsPressed()
     {
         // Pressed while at least one object rests on it.
-        return (mActiveColliders.Count == 0) ? false : true;
+        return mActiveColliders.Count != 0;
     }
 
     protected override void HandleEnter(GameObject go)
