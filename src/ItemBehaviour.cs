@@ -21,7 +21,7 @@ public abstract class ItemBehaviour : MonoBehaviour {
     /// <summary>
     /// The sprite renderer of this item.
     /// </summary>
-    private SpriteRenderer mSpriteRederer;
+    private SpriteRenderer mSpriteRenderer;
 
     /// <summary>
     /// The collider of this item.
@@ -38,7 +38,7 @@ public abstract class ItemBehaviour : MonoBehaviour {
     /// </summary>
     protected virtual void Awake() {
         mAudioSource = gameObject.WireUpAudio(MixerGroup, WhenConsumed, recommended: true);
-        mSpriteRederer = GetComponent<SpriteRenderer>();
+        mSpriteRenderer = GetComponent<SpriteRenderer>();
         mCollider = GetComponent<Collider2D>();
     }
 
@@ -74,7 +74,7 @@ public abstract class ItemBehaviour : MonoBehaviour {
 
         if (mAudioSource != null) {
             mAudioSource.Play();
-            mSpriteRederer.enabled = false;
+            mSpriteRenderer.enabled = false;
             mCollider.enabled = false;
             // The item is hidden and inert at once but survives until the sound ends, its length
             // divided by the pitch.
