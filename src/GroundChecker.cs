@@ -79,8 +79,8 @@ public class GroundChecker : MonoBehaviour, INeedsExplicitCollisionExit
     var leftRayPosition = position + new Vector2(FeetCollider.radius, 0);
     var rightRayPosition = position - new Vector2(FeetCollider.radius, 0);
 
-    LeftHit = WorldUtilities.Raycast(leftRayPosition, Vector2.down, Mathf.Infinity, -5);
-    RightHit = WorldUtilities.Raycast(rightRayPosition, Vector2.down, Mathf.Infinity, -5);
+    LeftHit = WorldUtilities.Raycast(leftRayPosition, Vector2.down, Mathf.Infinity, Physics2D.DefaultRaycastLayers);
+    RightHit = WorldUtilities.Raycast(rightRayPosition, Vector2.down, Mathf.Infinity, Physics2D.DefaultRaycastLayers);
 
     // Destroyed or disabled colliders raise no exit callback, so they are pruned here each physics
     // step.
@@ -117,7 +117,7 @@ public class GroundChecker : MonoBehaviour, INeedsExplicitCollisionExit
     // checked.
     var hit = WorldUtilities.Raycast((Vector2) mCollider.bounds.center -
                                      new Vector2(0, mCollider.bounds.extents.y),
-      Vector2.down, WorldUtilities.PhysicsErrorMargin, -5);
+      Vector2.down, WorldUtilities.PhysicsErrorMargin, Physics2D.DefaultRaycastLayers);
     
     if (hit.collider != null)
     {
