@@ -90,9 +90,9 @@ public class SerializationManager : Manager<SerializationManager>
         // GameObject.Find.
         playerState.RespawnPointName = respawn.name;
 
-        var songKiller = playerObject.GetComponent<TagListKillerBehaviour>();
+        var tagListKiller = playerObject.GetComponent<TagListKillerBehaviour>();
         playerState.EnemyKillList = new List<string>();
-        foreach (var enemyObject in songKiller.KilledTags)
+        foreach (var enemyObject in tagListKiller.KilledTags)
         {
             // Killed enemies are stored by name, so enemies with the same name are all treated as
             // killed on load.
@@ -229,8 +229,8 @@ public class SerializationManager : Manager<SerializationManager>
         camera.transform.position = ((Vector2)playerObject.transform.position).
             AsVector3(WorldUtilities.DefaultCameraZValue);
 
-        var songKiller = playerObject.GetComponent<TagListKillerBehaviour>();
-        var victims = GameObject.FindGameObjectsWithTag(songKiller.Tag);
+        var tagListKiller = playerObject.GetComponent<TagListKillerBehaviour>();
+        var victims = GameObject.FindGameObjectsWithTag(tagListKiller.Tag);
         foreach (var victim in victims)
         {
             if (mLoadedState.EnemyKillList.Contains(victim.name))
@@ -238,7 +238,7 @@ public class SerializationManager : Manager<SerializationManager>
                 // Kills are replayed by deactivating the enemies and adding them back to the list,
                 // so a later save records them again.
                 victim.SetActive(false);
-                songKiller.KilledTags.Add(victim);
+                tagListKiller.KilledTags.Add(victim);
             }
         }
 
