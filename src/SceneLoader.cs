@@ -58,11 +58,11 @@ public class SceneLoader : MonoBehaviour
     void PlayCurrentlySelected ()
     {
         // get the name of the selection...
-        string iVal = mDropdownReference.options[mDropdownReference.value].text;
+        string sceneName = mDropdownReference.options[mDropdownReference.value].text;
 
         // Play the selected scene.
         Cursor.visible = false;
         // Loads by the dropdown's text, so the option text must equal the scene name.
-        SceneManager.LoadScene(iVal, LoadSceneMode.Single);
+        SceneManager.LoadScene(sceneName, LoadSceneMode.Single);
     }
 }
