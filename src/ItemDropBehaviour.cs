@@ -26,13 +26,13 @@ public class ItemDropBehaviour : MonoBehaviour {
             // Each prefab is equally likely; an empty array throws here.
             var prefab = ItemPrefabs[Random.Range(0, ItemPrefabs.Length)];
             var newItem = Instantiate(prefab, args.position, Quaternion.identity);
-            var rgb = newItem.GetComponent<Rigidbody2D>();
+            var rb = newItem.GetComponent<Rigidbody2D>();
             // Launch direction is straight up, varied by up to AngleVariance degrees either side;
             // e.g. 22.5 gives 67.5 to 112.5 degrees.
             var angle = Mathf.Deg2Rad * (90 + AngleVariance * ((Random.value * 2) - 1));
             var direction = new Vector2(Mathf.Cos(angle), Mathf.Sin(angle));
 
-            rgb.AddForce(200.0f * direction, ForceMode2D.Impulse);
+            rb.AddForce(200.0f * direction, ForceMode2D.Impulse);
         }
     }
 }
