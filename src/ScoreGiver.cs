@@ -17,13 +17,13 @@ public class ScoreGiver : MonoBehaviour
     private void Awake()
     {
         // IDamageResolver is already handling... damage giving!
-        IDamageResolver damageGiver = GetComponent<IDamageResolver>();
-        if (damageGiver == null)
+        IDamageResolver resolver = GetComponent<IDamageResolver>();
+        if (resolver == null)
             return;
 
         // Points go to the owner of the last damage giver, so a projectile's shooter gets the
         // score.
-        damageGiver.Died += (sender, e) =>
+        resolver.Died += (sender, e) =>
         {
             // The killer IDamageGiver...
             IDamageGiver killer = e.LastDamageGiver;
