@@ -297,10 +297,10 @@ public class HumanoidMovementBehaviour : MonoBehaviour, IMovement {
     /// jumped, the discriminant will be negated.
     /// </summary>
     public float[] HeightReached(float height) {
-        float a = InitialJumpImpulse;
-        float b = 0.5f * Physics2D.gravity.y;
+        float b = InitialJumpImpulse;
+        float a = 0.5f * Physics2D.gravity.y;
         // Solves g/2*t^2 + v0*t - height = 0, the jump height over time with no extra jump force.
-        return MathUtils.SolveQuadratic(b, a, -1 * height);
+        return MathUtils.SolveQuadratic(a, b, -1 * height);
     }
 
     /// <summary>
@@ -310,18 +310,18 @@ public class HumanoidMovementBehaviour : MonoBehaviour, IMovement {
     /// jumped, the discriminant will be negated.
     /// </summary>
     public void HeightReached(float height, out float x1, out float x2) {
-        float a = InitialJumpImpulse;
-        float b = 0.5f * Physics2D.gravity.y;
-        MathUtils.SolveQuadratic(b, a, -1 * height, out x1, out x2);
+        float b = InitialJumpImpulse;
+        float a = 0.5f * Physics2D.gravity.y;
+        MathUtils.SolveQuadratic(a, b, -1 * height, out x1, out x2);
     }
 
     /// <summary>
     /// Gets the height at the provided time t
     /// </summary>
     public float JumpHeightAtTime(float t) {
-        float a = InitialJumpImpulse;
-        float b = 0.5f * Physics2D.gravity.y;
+        float b = InitialJumpImpulse;
+        float a = 0.5f * Physics2D.gravity.y;
         // Height as v0*t + g/2*t^2.
-        return MathUtils.ComputeQuadratic(b, a, 0, t);
+        return MathUtils.ComputeQuadratic(a, b, 0, t);
     }
 }
