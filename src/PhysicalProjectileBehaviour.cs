@@ -130,12 +130,12 @@ public class PhysicalProjectileBehaviour : ProjectileBehaviour
             mAudioAtImpact.enabled = true;
             mAudioAtImpact.Play();
             // Waits for whichever sound ends last before returning to the pool.
-            var longest = (mAudioAtSart != null) ? Mathf.Max(AtImpact.length, AtStart.length - mAudioAtSart.time) : AtImpact.length;
+            var longest = (mAudioAtStart != null) ? Mathf.Max(AtImpact.length, AtStart.length - mAudioAtStart.time) : AtImpact.length;
             StartCoroutine(CallEndOfLife(longest));
         }
-        else if(mAudioAtSart != null)
+        else if(mAudioAtStart != null)
         {
-            StartCoroutine(CallEndOfLife(AtStart.length - mAudioAtSart.time));
+            StartCoroutine(CallEndOfLife(AtStart.length - mAudioAtStart.time));
         }
         else
         {

@@ -18,7 +18,7 @@ public class ProjectileBehaviour : SimpleDamageGiverBehaviour, IPoolable
     /// </summary>
     public AudioMixerGroup MixerGroup;
     
-    protected AudioSource mAudioAtSart;
+    protected AudioSource mAudioAtStart;
 
     /// <summary>
     /// Invoked when the lifetime of this game object comes to an end.
@@ -29,15 +29,15 @@ public class ProjectileBehaviour : SimpleDamageGiverBehaviour, IPoolable
     {
         // The start sound source is made once here and replayed on every enable, which suits
         // pooled reuse.
-        mAudioAtSart = gameObject.WireUpAudio(MixerGroup, AtStart, true, false, false, 1f, 1f);
+        mAudioAtStart = gameObject.WireUpAudio(MixerGroup, AtStart, true, false, false, 1f, 1f);
     }
 
     protected virtual void OnEnable()
     {
-        if (mAudioAtSart != null)
+        if (mAudioAtStart != null)
         {
-            mAudioAtSart.enabled = true;
-            mAudioAtSart.Play();
+            mAudioAtStart.enabled = true;
+            mAudioAtStart.Play();
         }
     }
 
