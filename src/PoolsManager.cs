@@ -101,7 +101,7 @@ public class PoolsManager : Manager<PoolsManager>
             // queue keyed by the prefab's instance id.
             poolableBehaviour.EndOfLife += (sender, gameEvents) =>
             {
-                EndOfLifeHander(gameEvents.gameObject, prefab.GetInstanceID());
+                EndOfLifeHandler(gameEvents.gameObject, prefab.GetInstanceID());
             };
         }
         else
@@ -197,7 +197,7 @@ public class PoolsManager : Manager<PoolsManager>
     /// </summary>
     public void Clear()
     {
-        // Drops the dictionary without destroying queued objects; a later EndOfLifeHander for a
+        // Drops the dictionary without destroying queued objects; a later EndOfLifeHandler for a
         // cleared prefab registers its pool again.
         mPools.Clear();
     }
@@ -205,7 +205,7 @@ public class PoolsManager : Manager<PoolsManager>
     /// <summary>
     /// Put back into its pool.
     /// </summary>
-    void EndOfLifeHander(
+    void EndOfLifeHandler(
         GameObject instance,
         int prefabid
     ) {
