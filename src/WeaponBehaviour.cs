@@ -34,7 +34,7 @@ public class WeaponBehaviour : SimpleWeaponBehaviour
         }
     }
 
-    IEnumerator AddThenSubstract(int value, float lifetime)
+    IEnumerator AddThenSubtract(int value, float lifetime)
     {
         // Overlapping boosts stack, and each coroutine removes only its own amount when it ends.
         mSpreadCount += value;
@@ -44,7 +44,7 @@ public class WeaponBehaviour : SimpleWeaponBehaviour
 
     public void AddToCountTemporarily(int amount, float lifetime)
     {
-        StartCoroutine(AddThenSubstract(amount, lifetime));
+        StartCoroutine(AddThenSubtract(amount, lifetime));
     }
 
     public void AddToCountTemporarily(SpreadItem spread)
