@@ -44,7 +44,7 @@ public class PoisonBallBehaviour : ProjectileBehaviour
     public int DerivedCount;
 
     private Rigidbody2D mRigidbody;
-    private GameObject mSelfRefentialPrefabViaOwner;
+    private GameObject mSelfReferentialPrefabViaOwner;
 
     protected override void Awake()
     {
