@@ -48,10 +48,10 @@ public class ExplosionBehaviour : MonoBehaviour, IDamageGiver, IPoolable, IHasOw
     // gives a radius of 1.5.
     mRadius = 1.5f * mSpriteRenderer.bounds.extents.x;
 
-    var animatorContollerInfo = GetComponent<Animator>().GetCurrentAnimatorStateInfo(0);
+    var animatorStateInfo = GetComponent<Animator>().GetCurrentAnimatorStateInfo(0);
     // Playback time is clip length divided by speed (or pitch), read once in Awake from the state
     // at that moment.
-    mAnimationSeconds = animatorContollerInfo.length / animatorContollerInfo.speed;
+    mAnimationSeconds = animatorStateInfo.length / animatorStateInfo.speed;
     mAudioSeconds = mAudioSource.clip.length / mAudioSource.pitch;
   }
 
