@@ -141,7 +141,7 @@ public class PoisonBarrelBehaviour : MonoBehaviour, IDamageResolver
         sludge.GetComponent<IHasOwner<GameObject>>().SetOwner(gameObject);
         sludge.SetActive(true);
         // Fires once in each of the first five ShootingDirection values.
-        for(int i = 0; i < 5; ++i)
+        for(int i = 0; i < (int)ShootingDirection.Count; ++i)
         {
             mWeapon.AttackImmediately((ShootingDirection)i);
         }
