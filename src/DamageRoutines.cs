@@ -20,8 +20,7 @@ public static class DamageRoutines
             // second, 2 damage is dealt and 0.5 is carried into the next hit.
             if (damageAccumulator > 1f)
             {
-                SimpleDamageGiver damageGiver;
-                damageGiver = new SimpleDamageGiver();
+                SimpleDamageGiver damageGiver = new SimpleDamageGiver();
                 // Any damage still in the accumulator when the duration runs out is never dealt.
                 damageGiver.BaseDamage = Mathf.FloorToInt(damageAccumulator);
                 damageGiver.SetOwner(owner);
@@ -45,8 +44,7 @@ public static class DamageRoutines
     {
         yield return new WaitForSeconds(delay);
 
-        SimpleDamageGiver damageGiver;
-        damageGiver = new SimpleDamageGiver();
+        SimpleDamageGiver damageGiver = new SimpleDamageGiver();
         // int.MaxValue is used to exceed any health value.
         damageGiver.BaseDamage = int.MaxValue;
         damageGiver.SetOwner(owner);
@@ -69,14 +67,12 @@ public static class DamageRoutines
             // hits at 1, 2 and 3 seconds.
             yield return new WaitForSeconds(tickLength);
 
-            SimpleDamageGiver damageGiver;
-            damageGiver = new SimpleDamageGiver();
+            SimpleDamageGiver damageGiver = new SimpleDamageGiver();
             damageGiver.BaseDamage = damagePerTick;
             damageGiver.SetOwner(owner);
             resolver.TakeDamageFrom(damageGiver);
 
-            float timePassed = tickLength;
-            duration -= timePassed;
+            duration -= tickLength;
         }
 
         yield break;
