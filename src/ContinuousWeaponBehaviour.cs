@@ -14,8 +14,7 @@ public class ContinuousWeaponBehaviour : MonoBehaviour, IWeapon
 
     void Awake()
     {
-        IDamageResolver resolver = null;
-        resolver = GetComponent<IDamageResolver>();
+        IDamageResolver resolver = GetComponent<IDamageResolver>();
         if (resolver != null)
         {
             // Closing the beam on death keeps it from staying attached to a dead owner's gun tip.
