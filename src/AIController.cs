@@ -31,16 +31,16 @@ public class AIController : Controller {
     protected void GetProjectilesInRadius(float radius, Collider2D[] projectiles)
     {
         // Turns the layer index into a single-bit mask for the "Projectile" layer.
-        var size = 1 << LayerMask.NameToLayer("Projectile");
+        var layerMask = 1 << LayerMask.NameToLayer("Projectile");
         // Results go into the caller's array without clearing it, so old entries past this call's
         // hits stay in place.
-        Physics2D.OverlapCircleNonAlloc(mCollider.bounds.center, radius, projectiles, size, WorldUtilities.DefaultZValue, WorldUtilities.DefaultZValue);
+        Physics2D.OverlapCircleNonAlloc(mCollider.bounds.center, radius, projectiles, layerMask, WorldUtilities.DefaultZValue, WorldUtilities.DefaultZValue);
     }
 
     protected void GetProjectilesInArea(Vector2 pointA, Vector2 pointB, Collider2D[] projectiles)
     {
-        var size = 1 << LayerMask.NameToLayer("Projectile");
-        Physics2D.OverlapAreaNonAlloc(pointA, pointB, projectiles, size, WorldUtilities.DefaultZValue, WorldUtilities.DefaultZValue);
+        var layerMask = 1 << LayerMask.NameToLayer("Projectile");
+        Physics2D.OverlapAreaNonAlloc(pointA, pointB, projectiles, layerMask, WorldUtilities.DefaultZValue, WorldUtilities.DefaultZValue);
     }
 
 

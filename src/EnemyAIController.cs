@@ -108,13 +108,13 @@ public abstract class EnemyAIController : Controller {
 	public void GetProjectilesInRadius(Collider2D ownCollider, float radius, Collider2D[] projectileColliders) {
         // Cleared first so stale hits from an earlier scan can't count as bullets.
         System.Array.Clear(projectileColliders, 0, projectileColliders.Length);
-        var size = 1 << LayerMask.NameToLayer("Projectile");
-        Physics2D.OverlapCircleNonAlloc(ownCollider.bounds.center, radius, projectileColliders, size, WorldUtilities.DefaultZValue, WorldUtilities.DefaultZValue);
+        var layerMask = 1 << LayerMask.NameToLayer("Projectile");
+        Physics2D.OverlapCircleNonAlloc(ownCollider.bounds.center, radius, projectileColliders, layerMask, WorldUtilities.DefaultZValue, WorldUtilities.DefaultZValue);
     }
 
     public void GetProjectilesInArea(Vector2 pointA, Vector2 pointB, Collider2D[] projectileColliders) {
-        var size = 1 << LayerMask.NameToLayer("Projectile");
-        Physics2D.OverlapAreaNonAlloc(pointA, pointB, projectileColliders, size, WorldUtilities.DefaultZValue, WorldUtilities.DefaultZValue);
+        var layerMask = 1 << LayerMask.NameToLayer("Projectile");
+        Physics2D.OverlapAreaNonAlloc(pointA, pointB, projectileColliders, layerMask, WorldUtilities.DefaultZValue, WorldUtilities.DefaultZValue);
     }
 
     public bool PlayerBulletInRange(float radius, Collider2D[] projectileColliders) {
