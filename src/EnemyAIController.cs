@@ -44,7 +44,7 @@ public abstract class EnemyAIController : Controller {
 
     public bool OnGround() {
 		// Reads the grounded state from the animator instead of testing physics.
-		return (bool)mAnimator.GetBool(AnimatorParameterNames.Grounded);
+		return mAnimator.GetBool(AnimatorParameterNames.Grounded);
     }
 
     public void FaceTarget() {
