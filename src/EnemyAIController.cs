@@ -178,8 +178,8 @@ public abstract class EnemyAIController : Controller {
     protected bool BulletEvadable(GameObject bullet, BulletTests tests) {
         // Every test in the chain must return true; the first false ends the check.
         var checkers = tests.GetInvocationList();
-        foreach (BulletTests ogh in checkers) {
-            if (ogh(gameObject, bullet) == false) {
+        foreach (BulletTests checker in checkers) {
+            if (checker(gameObject, bullet) == false) {
                 return false;
             }
         }
