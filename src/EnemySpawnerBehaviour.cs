@@ -66,7 +66,7 @@ public class EnemySpawnerBehaviour : MonoBehaviour, IDamageResolver
 			this.mAliveSpawns.Count < this.MaximalAliveSpawns)
 		{
 			this.mPrevSpawnTime = Time.time;
-			GameObject copy = GameObject.Instantiate(this.EnemyPrefab, transform.position, Quaternion.identity) as GameObject;
+			GameObject copy = GameObject.Instantiate(this.EnemyPrefab, transform.position, Quaternion.identity);
 			IDamageResolver copyResolver = copy.GetComponent<IDamageResolver>();
 			this.mAliveSpawns.AddLast(copyResolver);
 			copyResolver.Died += this.SpawnDiedHandler;

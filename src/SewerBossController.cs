@@ -102,7 +102,7 @@ public class SewerBossController : AIController
 					mLastSpawnTime[i] = Time.time;
 					GameObject prefab = EnemySpawns[mRandom.Next(EnemySpawns.Length)];
 					Vector3 localPosition = transform.TransformPoint(mTurretLocations[i].AsVector3());
-					GameObject copy = Instantiate(prefab, localPosition, Quaternion.identity) as GameObject;
+					GameObject copy = Instantiate(prefab, localPosition, Quaternion.identity);
 					IDamageResolver copyResolver = copy.GetComponent<IDamageResolver>();
 					copyResolver.Died += SpawnDiedHandler;
 					mSpawnedAllies.Add(copyResolver);
