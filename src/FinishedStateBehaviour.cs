@@ -21,8 +21,8 @@ public class FinishedStateBehaviour : StateMachineBehaviour {
 	{
 		// Assumes at least one player exists and that a CameraFollower is in the scene, otherwise
 		// this throws.
-		GameObject lEnergyBullet = Manager<GameManager>.Instance.Players[0];
-		mBehaviour = lEnergyBullet.GetComponent<TagListKillerBehaviour>();
+		GameObject lPlayer = Manager<GameManager>.Instance.Players[0];
+		mBehaviour = lPlayer.GetComponent<TagListKillerBehaviour>();
 		mSpawn = true;
 		mCurrentTime = 0;
 		mCamera = UnityEngine.Object.FindObjectOfType<CameraFollower>().gameObject.transform;
