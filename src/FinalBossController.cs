@@ -105,8 +105,7 @@ public class FinalBossController : AIController {
 	}
 
 	public void MoveFreelyUpdate() {
-		var curr = Vector2.MoveTowards(mRigidbody.position, ArenaCenter.position, MoveFreelySpeed * Time.deltaTime);
-		mRigidbody.MovePosition(curr);
+		mRigidbody.MovePosition(Vector2.MoveTowards(mRigidbody.position, ArenaCenter.position, MoveFreelySpeed * Time.deltaTime));
 		// Squared distance, so Epsilon is compared against the square; 0.01 means within 0.1
 		// units.
 		if ((mRigidbody.position - (Vector2)ArenaCenter.position).sqrMagnitude < Epsilon) {
